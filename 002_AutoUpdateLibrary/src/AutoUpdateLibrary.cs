@@ -245,9 +245,9 @@ namespace AutoUpdateLibrary
         #region ServerSetting
 
         /// <summary>
-        /// 更版站台
+        /// 更版站台 (the environment variable GAMINGCENTER_UPDATE_SERVER overrides it)
         /// </summary>
-        private string serverLocation = "http://updates.example/app/GamingCenter";
+        private string serverLocation = Environment.GetEnvironmentVariable("GAMINGCENTER_UPDATE_SERVER") ?? "http://updates.example/app/GamingCenter";
 
         /// <summary>
         /// 測試用Local伺服端路徑
@@ -689,7 +689,7 @@ namespace AutoUpdateLibrary
 
         private static bool isInsideFolder(string baseFolder, string path)
         {
-            string root = System.IO.Path.GetFullPath(baseFolder).TrimEnd('\\', '/') + @"\";
+            string root = System.IO.Path.GetFullPath(baseFolder).TrimEnd('\\', '/') + System.IO.Path.DirectorySeparatorChar;
             string full = System.IO.Path.GetFullPath(path);
             return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
