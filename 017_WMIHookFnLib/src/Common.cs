@@ -29,6 +29,20 @@ namespace WMIHookFnLib
         /// 5 + 22 is 27, the same number as OC_BTN_APPLYSETTING_NOTIFY.
         /// </summary>
         OC_BTN_NOTIFY_APPLYSETTING = 5 + 22,
+
+        // The names 007 uses for the same functions.
+        WMIHOOKFN_CHARGER = CHARGER,
+        WMIHOOKFN_VOLUME = VOLUME,
+        WMIHOOKFN_CAMERA = WEBCAM,
+        WMIHOOKFN_WIRELESS_RADIO = WIRELESS,
+        WMIHOOKFN_EARPHONE_SWITCH = EARPHONESWITCH,
+        WMIHOOKFN_TOUCH_PAD = TOUCH,
+        Charger = CHARGER,
+        Webcam = WEBCAM,
+        Wireless = WIRELESS,
+        Light = LIGHTSENSOR,
+        Earphone = EARPHONESWITCH,
+        Touch = TOUCH,
     }
     public enum WndMsg
     {
@@ -85,7 +99,7 @@ namespace WMIHookFnLib
     /// <summary>
     /// Values step by 90 degrees, 0 to 3.
     /// </summary>
-    enum Orient
+    public enum Orient
     {
         Default = 0,
         Clockwise90 = 1,

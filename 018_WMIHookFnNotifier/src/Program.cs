@@ -20,7 +20,7 @@ namespace WMIHookFnNotifier
                 }
                 else
                 {
-                    ProcessHelper.LaunchProcess(AppDomain.CurrentDomain.BaseDirectory + "GamingCenter.exe", "");
+                    LEDBarLibrary.MsgSender.LaunchWithArg(AppDomain.CurrentDomain.BaseDirectory + "GamingCenter.exe", "");
                 }
             }
             else
@@ -38,7 +38,7 @@ namespace WMIHookFnNotifier
                 value = TypeConverter.ParseArgument(args, 1);
                 if (!createdNew)
                 {
-                    MsgSender.PostMsgToWindow(type, value);
+                    LEDBarLibrary.MsgSender.PostMsgToWindow("WMIHookFnNotifier", (int)WMIHookFnLib.WndMsg.WM_SERVICE_CALL_EVENT, type, value);
                 }
                 else
                 {
