@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Runtime.CompilerServices;
 namespace NahimicController
 {
@@ -13,10 +14,37 @@ namespace NahimicController
                 [CallerMemberName] string memberName = "",
                 [CallerLineNumber] int lineNum = 0)
         {
+            // Any failure is swallowed, so the caller is never interrupted.
+            try
+            {
+                Directory.CreateDirectory(folderPath);
+                using (StreamWriter writer = new StreamWriter(folderPath + (logFile ?? filePath), true))
+                {
+                    writer.WriteLine(DateTime.UtcNow.ToString("HH:mm:ss ", CultureInfo.InvariantCulture)
+                        + Path.GetFileName(srcFile) + ":" + memberName + ":" + lineNum + " " + content);
+                }
+            }
+            catch (Exception)
+            { }
         }
 
+        /// <summary>
+        /// Deletes the logs last written more than keepDays ago.
+        /// </summary>
         public static void DeleteFile(int keepDays = 7)
         {
+            try
+            {
+                if (!Directory.Exists(folderPath))
+                    return;
+                foreach (string file in Directory.GetFiles(folderPath, "Log_*.txt"))
+                {
+                    if (File.GetLastWriteTimeUtc(file) < DateTime.UtcNow.AddDays(-keepDays))
+                        File.Delete(file);
+                }
+            }
+            catch (Exception)
+            { }
         }
 
     }
