@@ -6,6 +6,7 @@ namespace BravaRex.XtuApplication
     /// A tuning control that also carries the value proposed for the next save and whether it takes
     /// part in that save.
     /// </summary>
+    [System.Serializable]
     public class ProposableTuningControl : TuningControlData
     {
         public ProposableTuningControl() : base()

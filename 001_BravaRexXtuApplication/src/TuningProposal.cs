@@ -3,6 +3,7 @@ namespace BravaRex.XtuApplication
     /// <summary>
     /// Represent a Proposal change order
     /// </summary>
+    [System.Serializable]
     public struct TuningProposal
     {
         /// <summary>
@@ -18,6 +19,7 @@ namespace BravaRex.XtuApplication
     /// <summary>
     /// Represent a Proposal change result
     /// </summary>
+    [System.Serializable]
     public struct TuningProposalResult
     {
         /// <summary>

@@ -71,7 +71,7 @@ namespace XtuService
     private void InitializeComponent()
     {
       this.components = new System.ComponentModel.Container();
-      this.ServiceName = "XTUService";
+      this.ServiceName = "XTU3SERVICE";
     }
   }
 }

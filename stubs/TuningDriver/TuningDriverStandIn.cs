@@ -31,6 +31,9 @@ namespace TuningDriver
         public readonly uint[][] Fans = { new uint[] { 1, 1500 }, new uint[] { 2, 1000 } };
 
         public uint SamplingPeriodMs = 1000;
+
+        /// <summary>The share of its time each core works, in per cent.</summary>
+        public readonly int[] Load = { 50, 25, 10, 0 };
         public readonly List<ulong> GraphicsNotifications = new List<ulong>();
         uint sampleCount;
 
@@ -40,12 +43,15 @@ namespace TuningDriver
             {
                 Msrs[core] = new Dictionary<uint, ulong>
                 {
+                    [0x10] = 0,                     // time stamp counter
                     [0x17] = 0,                     // platform id
+                    [0xE7] = 0,                     // MPERF, counting while the core works
                     [0xCE] = 0x24UL << 8 | 1UL << 28 | 1UL << 29, // max non-turbo ratio 36, ratio and TDP limits programmable
                     [0x198] = 0x24UL << 8 | 1100UL * 8192 / 1000 << 32, // current ratio 36 at 1.1 V
                     [0x199] = 0x24UL << 8,          // requested ratio
                     [0x19C] = 0x884C0000,           // thermal status: 76 below TjMax, reading valid
                     [0x1A2] = 100UL << 16,          // TjMax 100 °C
+                    [0x1B1] = 0x88460000,           // package thermal status: 70 below TjMax
                     [0x1AD] = 0x2D2D2F31,           // turbo ratios 49, 47, 45, 45 for 1-4 active cores
                     [0x606] = 0xA0E03,              // RAPL units: power 1/8 W, energy 1/16384 J, time 1/1024 s
                     [0x610] = 95 * 8 | 1UL << 15 | 119UL * 8 << 32 | 1UL << 47, // PL1 95 W and PL2 119 W, enabled
@@ -160,6 +166,10 @@ namespace TuningDriver
                 throw new DriverAccessException("No MSR 0x" + address.ToString("X"), 0xC0000096); // privileged instruction
             if (address == 0x611 || address == 0x639)
                 Msrs[core][address] = value + 16384; // one joule a read
+            if (address == 0x10)
+                Msrs[core][address] = value + 3600000;
+            if (address == 0xE7)
+                Msrs[core][address] = value + (ulong)(36000 * Load[core]);
             return value;
         }
 
