@@ -9,7 +9,12 @@
  *     Bit 0 of the slave address selects a read, as on the bus; a slave that is not there sets the
  *     device-error bit 2 of the status port.
  *   - the embedded controller behind its page/index/data ports 0xA00/0xA01/0xA02 (256 pages of 256
- *     bytes).
+ *     bytes), and the Super-I/O hardware monitor behind its address/data ports 0x295/0x296 (bank in
+ *     register 0x4E), both holding the fan registers of 015's IO controllers: two fans (channels 0
+ *     and 1) whose duty follows their smart-fan table (page 0x10+n) at the temperature in page 1
+ *     (0x30+n, writable here to play a warmer or cooler sensor), with rpm and duty read back in page
+ *     1; and the GPIO hardware button, whose state bit (page 0x0C, 0x20 bit 0) turns over at each
+ *     pulse of bit 0 of page 0x0C, 0x21.
  * Every other port reads back what was last written to it.
  */
 #include <string.h>
@@ -29,6 +34,12 @@
 #define EC_PAGE 0xA00
 #define EC_INDEX 0xA01
 #define EC_DATA 0xA02
+#define HWM_ADDRESS 0x295
+#define HWM_DATA 0x296
+#define HWM_BANK 0x4E
+#define FAN_STATUS 0x01
+#define FAN_TABLE 0x10
+#define BUTTON_PAGE 0x0C
 
 struct slave
 {
@@ -49,6 +60,53 @@ struct host
 
 static unsigned char ports[65536];
 static unsigned char ec[256][256];
+static int hwm_bank;
+static const int fan_max_rpm[8] = { 2000, 1500 };
+
+static int fan_duty(int n)
+{
+    unsigned char *table = ec[FAN_TABLE + n];
+    int count = table[0x10], temp = ec[FAN_STATUS][0x30 + n], i;
+    if (count == 0 || count > 8)
+        return 0x80;
+    if (table[0x12] != 0 && temp >= table[0x12])
+        return table[0x13];
+    if (temp <= table[0])
+        return table[8];
+    for (i = 1; i < count; i++)
+        if (temp <= table[i])
+            return table[7 + i] + (table[8 + i] - table[7 + i]) * (temp - table[i - 1]) / (table[i] - table[i - 1]);
+    return table[7 + count];
+}
+
+/* The fan registers: status computed on read, the button turned over by a pulse. */
+static int fan_read(int page, int index)
+{
+    int n, rpm;
+    if (ec[FAN_STATUS][0x30] == 0)
+    {
+        ec[FAN_STATUS][0x30] = 45;
+        ec[FAN_STATUS][0x31] = 38;
+    }
+    if (page != FAN_STATUS || index >= 0x30)
+        return ec[page][index];
+    n = index < 0x10 ? index / 2 : index & 0x0F;
+    if (n >= 8)
+        return 0;
+    rpm = fan_max_rpm[n] * fan_duty(n) / 255;
+    if (index < 0x10)
+        return (index & 1) ? (rpm & 0xFF) : (rpm >> 8);
+    if (index >= 0x20)
+        return rpm > 0 ? fan_duty(n) : 0;
+    return ec[page][index];
+}
+
+static void fan_write(int page, int index, int data)
+{
+    if (page == BUTTON_PAGE && index == 0x21 && (ec[page][index] & 1) && !(data & 1))
+        ec[BUTTON_PAGE][0x20] ^= 1;
+    ec[page][index] = (unsigned char)data;
+}
 static struct slave slaves[] = { { 0x52 } };
 static struct host hosts[] = { { 0xF000 }, { 0xF040 } };
 
@@ -149,7 +207,15 @@ static void port_write(int port, int data)
     data &= 0xFF;
     if (port == EC_DATA)
     {
-        ec[ports[EC_PAGE]][ports[EC_INDEX]] = (unsigned char)data;
+        fan_write(ports[EC_PAGE], ports[EC_INDEX], data);
+        return;
+    }
+    if (port == HWM_DATA)
+    {
+        if (ports[HWM_ADDRESS] == HWM_BANK)
+            hwm_bank = data;
+        else
+            fan_write(hwm_bank, ports[HWM_ADDRESS], data);
         return;
     }
     h = find_host(port, &reg);
@@ -183,7 +249,9 @@ static int port_read(int port)
     struct host *h;
     port &= 0xFFFF;
     if (port == EC_DATA)
-        return ec[ports[EC_PAGE]][ports[EC_INDEX]];
+        return fan_read(ports[EC_PAGE], ports[EC_INDEX]);
+    if (port == HWM_DATA)
+        return ports[HWM_ADDRESS] == HWM_BANK ? hwm_bank : fan_read(hwm_bank, ports[HWM_ADDRESS]);
     h = find_host(port, &reg);
     if (h != 0 && reg == SMB_CONTROL)
         h->readPos = 0; /* reading the control port rewinds the block buffer */

@@ -98,8 +98,14 @@ namespace Suite.Tests.HardwareServices
             service.Reset += (s, e) => reset.Set();
             using (var signal = new EventWaitHandle(false, EventResetMode.ManualReset, "XtuGraphicsDriverReset"))
             {
-                signal.Set();
-                Assert.True(reset.WaitOne(5000));
+                // Another watcher in this process (a core server's) may take a signal first.
+                bool raised = false;
+                for (int i = 0; i < 50 && !raised; i++)
+                {
+                    signal.Set();
+                    raised = reset.WaitOne(100);
+                }
+                Assert.True(raised);
             }
         }
     }
