@@ -196,7 +196,7 @@ namespace TuningDriver
             if (param1 > (byte)MailboxDomain.SystemAgent)
                 return 2UL << 32;
             if (command == (byte)MailboxCommand.ReadCapabilities)
-                return 0xFFUL | 1UL << 8 | 1UL << 9 | 1UL << 10; // max ratio, ratio, voltage, offset supported
+                return 0x50UL | 1UL << 8 | 1UL << 9 | 1UL << 10; // max ratio 80; ratio, voltage, offset supported
             var key = ((byte)(command & 0xFE), param1, param2);
             if ((command & 1) != 0)
                 Mailbox[key] = data;

@@ -12,6 +12,7 @@ using Xunit;
 
 namespace Suite.Tests.Xtu
 {
+    [Collection("XTU3SERVICE")]
     public class XtuServiceTests
     {
         const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;

@@ -95,7 +95,7 @@ namespace Suite.Tests.FanKnob
             Assert.Equal(-100000, NvApiLib.Gpu.CoreDeltaKHz);
             Assert.False(NvApiLib.Gpu.ManualCooler);
             var monitor = gpu.UpdateStatusMonitorListValue().Single();
-            Assert.Equal(("10DE", "1B80", 1607000 - 100000), (monitor.VendorId, monitor.DeviceId, monitor.BoostCoreClock - 133000));
+            Assert.Equal(("10DE", "1B80", 1633000), (monitor.VendorId, monitor.DeviceId, monitor.CurrentCoreClock));
         }
     }
 }
