@@ -52,7 +52,7 @@ namespace OCFanKnobController
 
         private FanModeManager fanManager = null;
         private FanStatusMonitor _fanMonitor = null;
-        private FanNameType _fanNameType = FanNameType.CPU;
+        private FanNameType _fanNameType = FanNameType.Cpu;
         private int _fanStatusTemperature = 0;
         private int _fanStatusDuty = 0;
         private int _fanStatusRpm = 0;
@@ -98,7 +98,7 @@ namespace OCFanKnobController
 
             cpuManager = new CpuModeManager();
 
-            if ( cpuManager.XtuStatus != XtuServiceStatus.RUNNING )
+            if ( cpuManager.XtuStatus != XtuServiceStatus.Running )
             {
                 Log.WriteLine("MessageForm.ctor: XtuStatus is not running, application needs to be restart");
                 _isInitialized = false;
@@ -119,12 +119,12 @@ namespace OCFanKnobController
                 applyKnobModeByHardwareButtonActivated();
             }
 
-            var flist1 = fanManager.GetFanCurvePointList(FanKnobMode.PERFORMANCE, FanNameType.CPU);
+            var flist1 = fanManager.GetFanCurvePointList(FanKnobMode.Silent, FanNameType.Cpu);
             if (flist1.Count > 0)
             {
                 _fanlowestCpuDuty = flist1.First().FanDuty;
             }
-            var flist2 = fanManager.GetFanCurvePointList(FanKnobMode.PERFORMANCE, FanNameType.SYSTEM);
+            var flist2 = fanManager.GetFanCurvePointList(FanKnobMode.Silent, FanNameType.System);
             if (flist2.Count > 0)
             {
                 _fanlowestSystemDuty = flist2.First().FanDuty;
@@ -211,7 +211,7 @@ namespace OCFanKnobController
                 }
             }
 
-            if (gpuManager.KnobMode == GpuKnobMode.UNSUPPORTED)
+            if (gpuManager.KnobMode == GpuKnobMode.Unsupported)
             {
                 return;
             }
@@ -434,21 +434,21 @@ namespace OCFanKnobController
                 {
                     RegistryUtility.SetOCFanKnobKeyValue("HardwareButtonActivated", (isActivated ? 1 : 0), RegistryValueKind.DWord);
 
-                    if ((isActivated && cpuManager.KnobMode != CpuKnobMode.SILENT) || (!isActivated && cpuManager.KnobMode == CpuKnobMode.SILENT))
+                    if ((isActivated && cpuManager.KnobMode != CpuKnobMode.Overclocking) || (!isActivated && cpuManager.KnobMode == CpuKnobMode.Overclocking))
                     {
                         if (isActivated)
                         {
-                            cpuManager.ApplyKnobMode(CpuKnobMode.SILENT);
-                            cpuManager.ApplyPowerPlan(CpuKnobMode.SILENT);
-                            fanManager.ApplyKnobMode(FanKnobMode.SILENT);
-                            gpuManager.ApplyKnobMode(GpuKnobMode.SILENT);
+                            cpuManager.ApplyKnobMode(CpuKnobMode.Overclocking);
+                            cpuManager.ApplyPowerPlan(CpuKnobMode.Overclocking);
+                            fanManager.ApplyKnobMode(FanKnobMode.Overclocking);
+                            gpuManager.ApplyKnobMode(GpuKnobMode.Overclocking);
                         }
                         else
                         {
-                            cpuManager.ApplyKnobMode(CpuKnobMode.BALANCED);
-                            cpuManager.ApplyPowerPlan(CpuKnobMode.BALANCED);
-                            fanManager.ApplyKnobMode(FanKnobMode.BALANCED);
-                            gpuManager.ApplyKnobMode(GpuKnobMode.BALANCED);
+                            cpuManager.ApplyKnobMode(CpuKnobMode.Gaming);
+                            cpuManager.ApplyPowerPlan(CpuKnobMode.Gaming);
+                            fanManager.ApplyKnobMode(FanKnobMode.Gaming);
+                            gpuManager.ApplyKnobMode(GpuKnobMode.Gaming);
                         }
                     }
 
@@ -467,7 +467,7 @@ namespace OCFanKnobController
 
                 if (result)
                 {
-                    if ((isActivated && mode != CpuKnobMode.SILENT) || (!isActivated && mode == CpuKnobMode.SILENT))
+                    if ((isActivated && mode != CpuKnobMode.Overclocking) || (!isActivated && mode == CpuKnobMode.Overclocking))
                     {
                         result = cpuManager.SwitchHardwareButtonState();
                         if (result)
@@ -488,57 +488,57 @@ namespace OCFanKnobController
 
         private void applyKnobModeByPowerPlanChanged(PowerPlanType powerPlan)
         {
-            if (cpuManager.KnobMode == CpuKnobMode.INTEGRATION)
+            if (cpuManager.KnobMode == CpuKnobMode.Custom)
             {
-                cpuManager.SetPowerPlan(CpuKnobMode.INTEGRATION, powerPlan);
+                cpuManager.SetPowerPlan(CpuKnobMode.Custom, powerPlan);
             }
             else
             {
-                if (powerPlan == PowerPlanType.MAX_POWER_SAVINGS)
+                if (powerPlan == PowerPlanType.HighPerformance)
                 {
-                    if (cpuManager.KnobMode != CpuKnobMode.SILENT)
+                    if (cpuManager.KnobMode != CpuKnobMode.Overclocking)
                     {
-                        cpuManager.ApplyKnobMode(CpuKnobMode.SILENT);
+                        cpuManager.ApplyKnobMode(CpuKnobMode.Overclocking);
 
                         if (cpuManager.HasHardwareButton)
                         {
-                            applyHardwareButtonActivatedByKnobMode(CpuKnobMode.SILENT);
+                            applyHardwareButtonActivatedByKnobMode(CpuKnobMode.Overclocking);
                         }
 
-                        fanManager.ApplyKnobMode(FanKnobMode.SILENT);
-                        gpuManager.ApplyKnobMode(GpuKnobMode.SILENT);
+                        fanManager.ApplyKnobMode(FanKnobMode.Overclocking);
+                        gpuManager.ApplyKnobMode(GpuKnobMode.Overclocking);
                     }
                 }
 
-                if (powerPlan == PowerPlanType.TYPICAL_POWER_SAVINGS)
+                if (powerPlan == PowerPlanType.Balanced)
                 {
-                    if (cpuManager.KnobMode != CpuKnobMode.BALANCED)
+                    if (cpuManager.KnobMode != CpuKnobMode.Gaming)
                     {
-                        cpuManager.ApplyKnobMode(CpuKnobMode.BALANCED);
+                        cpuManager.ApplyKnobMode(CpuKnobMode.Gaming);
 
                         if (cpuManager.HasHardwareButton)
                         {
-                            applyHardwareButtonActivatedByKnobMode(CpuKnobMode.BALANCED);
+                            applyHardwareButtonActivatedByKnobMode(CpuKnobMode.Gaming);
                         }
 
-                        fanManager.ApplyKnobMode(FanKnobMode.BALANCED);
-                        gpuManager.ApplyKnobMode(GpuKnobMode.BALANCED);
+                        fanManager.ApplyKnobMode(FanKnobMode.Gaming);
+                        gpuManager.ApplyKnobMode(GpuKnobMode.Gaming);
                     }
                 }
 
-                if (powerPlan == PowerPlanType.MIN_POWER_SAVINGS)
+                if (powerPlan == PowerPlanType.PowerSaver)
                 {
-                    if (cpuManager.KnobMode != CpuKnobMode.PERFORMANCE)
+                    if (cpuManager.KnobMode != CpuKnobMode.Silent)
                     {
-                        cpuManager.ApplyKnobMode(CpuKnobMode.PERFORMANCE);
+                        cpuManager.ApplyKnobMode(CpuKnobMode.Silent);
 
                         if (cpuManager.HasHardwareButton)
                         {
-                            applyHardwareButtonActivatedByKnobMode(CpuKnobMode.PERFORMANCE);
+                            applyHardwareButtonActivatedByKnobMode(CpuKnobMode.Silent);
                         }
 
-                        fanManager.ApplyKnobMode(FanKnobMode.PERFORMANCE);
-                        gpuManager.ApplyKnobMode(GpuKnobMode.PERFORMANCE);
+                        fanManager.ApplyKnobMode(FanKnobMode.Silent);
+                        gpuManager.ApplyKnobMode(GpuKnobMode.Silent);
                     }
                 }
             }
@@ -561,24 +561,24 @@ namespace OCFanKnobController
                         if (m.WParam.ToInt32() == 0x8013) // PBT_POWERSETTINGCHANGE
                         {
                             POWERBROADCAST_SETTING ps= (POWERBROADCAST_SETTING)Marshal.PtrToStructure(m.LParam, typeof(POWERBROADCAST_SETTING))!;
-                            IntPtr pData = new IntPtr(m.LParam.ToInt32() + Marshal.SizeOf(ps));
+                            IntPtr pData = IntPtr.Add(m.LParam, Marshal.SizeOf(ps));
 
                             if (ps.PowerSetting == PowerPlanUtility.GUID_POWERSCHEME_PERSONALITY && ps.DataLength == Marshal.SizeOf(typeof(Guid)))
                             {
-                                PowerPlanType newPowerPlan = PowerPlanType.UNKNOWN;
+                                PowerPlanType newPowerPlan = PowerPlanType.Default;
                                 Guid enumKey = (Guid)Marshal.PtrToStructure(pData, typeof(Guid))!; 
                                 
                                 if (enumKey == PowerPlanUtility.GUID_MIN_POWER_SAVINGS)
                                 {
-                                    newPowerPlan = PowerPlanType.MAX_POWER_SAVINGS;
+                                    newPowerPlan = PowerPlanType.HighPerformance;
                                 }
                                 else if (enumKey == PowerPlanUtility.GUID_MAX_POWER_SAVINGS)
                                 {
-                                    newPowerPlan = PowerPlanType.MIN_POWER_SAVINGS;
+                                    newPowerPlan = PowerPlanType.PowerSaver;
                                 }
                                 else if (enumKey == PowerPlanUtility.GUID_TYPICAL_POWER_SAVINGS)
                                 {
-                                    newPowerPlan = PowerPlanType.TYPICAL_POWER_SAVINGS;
+                                    newPowerPlan = PowerPlanType.Balanced;
                                 }
 
                                 Log.WriteLine("MessageForm.DefWndProc: reveived WM_POWERBROADCAST notify power plan change to " + newPowerPlan.ToString());
@@ -623,7 +623,7 @@ namespace OCFanKnobController
 
             switch ((OCFanKnobCommand)wParam)
             {
-                case OCFanKnobCommand.Common_SET_APP_HANDLE:
+                case OCFanKnobCommand.AddUIWindowHandle:
                 {
                     var item = _uiWindowHandleList.Find(h => ((IntPtr)h).ToInt32() == lParam);
                     if (item == IntPtr.Zero)
@@ -633,19 +633,19 @@ namespace OCFanKnobController
                     }
                     break;
 
-                case OCFanKnobCommand.Common_CHECK_HARDWARE_BUTTON:
+                case OCFanKnobCommand.HardwareButtonPressed:
                     if (cpuManager.HasHardwareButton)
                     {
                         applyKnobModeByHardwareButtonActivated();
                     }
                     break;
 
-                case OCFanKnobCommand.Common_GET_APP_VISIBILITY:
+                case OCFanKnobCommand.MessageFormHandle:
                         if (_isMessageFormHandleCreated && _isInitialized)
                             result = ((IntPtr)_windowHandle).ToInt32();
                     break;
 
-                case OCFanKnobCommand.Common_UPDATE_CONFIGURATION_TO_FILE:
+                case OCFanKnobCommand.ReloadConfigFile:
                     {
                         switch(lParam)
                         {
@@ -663,7 +663,7 @@ namespace OCFanKnobController
                     }                                       
                     break;
 
-                case OCFanKnobCommand.Common_CHECK_REBOOT_REQUIRED:
+                case OCFanKnobCommand.GetExceptionLevel:
                     {
                         if (_cpuMonitorFailedCount >= 3)
                         {
@@ -683,75 +683,75 @@ namespace OCFanKnobController
 
             switch ((OCFanKnobCommand)wParam)
             {
-                case OCFanKnobCommand.CPUMode_GET_CPU_KNOB_MODE:
+                case OCFanKnobCommand.GetCpuKnobMode:
                     result = (int)cpuManager.KnobMode;
                     break;
 
-                case OCFanKnobCommand.CPUMode_GET_DEFAULT_KNOB_MODE:
+                case OCFanKnobCommand.GetCpuDefaultKnobMode:
                     result = (int)cpuManager.DefaultKnobMode;
                     break;
 
-                case OCFanKnobCommand.CPUMode_GET_CPU_MONITOR_STATUS:
+                case OCFanKnobCommand.GetCpuMonitorEnabled:
                     result = _cpuMonitorEnabled ? 0x01 : 0x00;
                     break;
 
-                case OCFanKnobCommand.CPUMode_GET_PROCESSOR_CORES:
+                case OCFanKnobCommand.GetCpuPhysicalCoreCount:
                     result = cpuManager.PhysicalCoreCount;
                     break;
 
-                case OCFanKnobCommand.CPUMode_GET_PROCESSOR_MAX_RATIO:
+                case OCFanKnobCommand.GetCpuMaxCoreRatio:
                     result = cpuManager.MaxCoreRatio;
                     break;
 
-                case OCFanKnobCommand.CPUMode_GET_PROCESSOR_MIN_RATIO:
+                case OCFanKnobCommand.GetCpuMinCoreRatio:
                     result = cpuManager.MinCoreRatio;
                     break;
 
-                case OCFanKnobCommand.CPUMode_GET_PROCESSOR_MAX_SPEED:
+                case OCFanKnobCommand.GetCpuMaxCpuSpeed:
                     result = (int)(cpuManager.MaxCpuSpeed * 1000);
                     break;
 
-                case OCFanKnobCommand.CPUMode_GET_SUPPORT_STATUS:
+                case OCFanKnobCommand.GetCpuIsSupported:
                     result = cpuManager.IsSupported ? 1 : 0;
                     break;
 
-                case OCFanKnobCommand.CPUMode_GET_CORE_RATIO_ADJUSTABLE_STATUS:
+                case OCFanKnobCommand.GetCpuIsCoreRatioAdjustable:
                     result = cpuManager.IsCoreRatioAdjustable ? 1 : 0;
                     break;
 
-                case OCFanKnobCommand.CPUMode_GET_POWER_PLAN_BY_CPU_MODE:
+                case OCFanKnobCommand.GetCpuPowerPlan:
                     result = (int)cpuManager.GetPowerPlan((CpuKnobMode)lParam);
                     break;
 
-                case OCFanKnobCommand.CPUMode_GET_CPU_PACKAGE_STATUS:
+                case OCFanKnobCommand.GetCpuPackageStatus:
                     result = (int)(_cpuPackageTdp * 100) + (_cpuPackageTemperature << 16);
                     break;
 
-                case OCFanKnobCommand.CPUMode_GET_CPU_CORE_STATUS:
+                case OCFanKnobCommand.GetCpuCoreStatus:
                     result = (int)(_cpuCoreTdp * 100) + ((int)(_cpuCoreVoltage * 1000) << 16);
                     break;
 
-                case OCFanKnobCommand.CPUMode_GET_CPU_ARBS_STATUS:
+                case OCFanKnobCommand.GetCpuActiveCoreCount:
                     result = _cpuActiveCoreCount;
                     break;
 
-                case OCFanKnobCommand.CPUMode_GET_CPU_REFCLK_FREQUENCY:
+                case OCFanKnobCommand.GetCpuReferenceClockFrequency:
                     result = (int)(_cpuReferenceClockFrequency * 1000);
                     break;
 
-                case OCFanKnobCommand.CPUMode_GET_CPU_CACHE_FREQUENCY:
+                case OCFanKnobCommand.GetCpuProcessorCacheFrequency:
                     result = (int)(_cpuProcessorCacheFrequency * 1000);
                     break;
 
-                case OCFanKnobCommand.CPUMode_GET_CPU_M_FREQUENCY:
+                case OCFanKnobCommand.GetCpuMemoryFrequency:
                     result = (int)(_cpuMemoryFrequency * 1000);
                     break;
                 
-                case OCFanKnobCommand.CPUMode_GET_CPU_MAX_CORE_FREQUENCY:
+                case OCFanKnobCommand.GetCpuMaxCoreFrequency:
                     result = (int)(_cpuMaxCoreFrequency * 1000);
                     break;
 
-                case OCFanKnobCommand.CPUMode_GET_CPU_CORE_N_UTILIZATION:
+                case OCFanKnobCommand.GetCpuCoreUtilization:
                     if (lParam >= 0 && lParam < _cpuCoresUtilization.Count)
                     {
                         result = _cpuCoresUtilization[lParam];
@@ -759,7 +759,7 @@ namespace OCFanKnobController
 
                     break;
 
-                case OCFanKnobCommand.CPUMode_GET_CPU_CORE_N_TEMPERATURE:
+                case OCFanKnobCommand.GetCpuCoreTemperature:
                     if (lParam >= 0 && lParam < _cpuCoresTemperature.Count)
                     {
                         result = _cpuCoresTemperature[lParam];
@@ -767,7 +767,7 @@ namespace OCFanKnobController
 
                     break;
 
-                case OCFanKnobCommand.CPUMode_GET_CPU_CORE_N_VOLTAGE:
+                case OCFanKnobCommand.GetCpuCoreVoltage:
                     if (lParam >= 0 && lParam < _cpuCoresVoltage.Count)
                     {
                         result = (int)(_cpuCoresVoltage[lParam] * 1000);
@@ -775,7 +775,7 @@ namespace OCFanKnobController
 
                     break;
 
-                case OCFanKnobCommand.CPUMode_GET_CPU_CORE_N_FREQUENCY:
+                case OCFanKnobCommand.GetCpuCoreFrequency:
                     if (lParam >= 0 && lParam < _cpuCoresFrequency.Count)
                     {
                         result = (int)(_cpuCoresFrequency[lParam] * 1000);
@@ -783,7 +783,7 @@ namespace OCFanKnobController
 
                     break;
 
-                case OCFanKnobCommand.CPUMode_GET_ACTIVE_CORES_RATIO:
+                case OCFanKnobCommand.GetCpuActiveCoresRatio:
                     {
                         var setting = cpuManager.GetCpuSetting((CpuKnobMode)(lParam >> 16));
                         if (setting != null)
@@ -797,7 +797,7 @@ namespace OCFanKnobController
                     }
                     break;
 
-                case OCFanKnobCommand.CPUMode_SET_CPU_KNOB_MODE:
+                case OCFanKnobCommand.SetCpuKnobMode:
                     if ((int)cpuManager.KnobMode != lParam)
                     {
                         cpuManager.ApplyKnobMode((CpuKnobMode)lParam);
@@ -811,11 +811,11 @@ namespace OCFanKnobController
                     }
                     break;
 
-                case OCFanKnobCommand.CPUMode_SET_CPU_MONITOR_STATUS:
+                case OCFanKnobCommand.SetCpuMonitorEnabled:
                     _cpuMonitorEnabled = lParam == 0x01;
                     break;
 
-                case OCFanKnobCommand.CPUMode_SET_POWER_PLAN_BY_CPU_MODE:
+                case OCFanKnobCommand.SetCpuPowerPlan:
                     if ((int)cpuManager.CurrentPowerPlan != lParam)
                     {
                         cpuManager.SetPowerPlan(cpuManager.KnobMode, (PowerPlanType)lParam);
@@ -825,7 +825,7 @@ namespace OCFanKnobController
 
                     break;
 
-                case OCFanKnobCommand.CPUMode_SET_ACTIVE_CORES_RATIO:
+                case OCFanKnobCommand.SetCpuActiveCoresRatio:
                     if (lParam >= 0)
                     {
                         index = lParam & 0xFF;
@@ -850,36 +850,36 @@ namespace OCFanKnobController
 
             switch ((OCFanKnobCommand)wParam)
             {
-                case OCFanKnobCommand.FanMode_GET_FAN_KNOB_MODE:
+                case OCFanKnobCommand.GetFanKnobMode:
                     result = (int)fanManager.KnobMode;
                     break;
 
-                case OCFanKnobCommand.FanMode_GET_DEFAULT_KNOB_MODE:
+                case OCFanKnobCommand.GetFanDefaultKnobMode:
                     result = (int)fanManager.DefaultKnobMode;
                     break;
 
-                case OCFanKnobCommand.FanMode_GET_FAN_MONITOR_STATUS:
+                case OCFanKnobCommand.GetFanMonitorEnabled:
                     result = _fanMonitorEnabled ? 0x01 : 0x00; 
                     break;
 
-                case OCFanKnobCommand.FanMode_GET_FAN_NAME_TYPE:
+                case OCFanKnobCommand.GetFanNameType:
                     result = (int)_fanNameType;    
                     break;
 
-                case OCFanKnobCommand.FanMode_GET_FAN_SUPPORT_CPU_FAN:
+                case OCFanKnobCommand.GetFanIsCpuFanSupported:
                     result = (int)(fanManager.IsCpuFanSupported ? 0x01 : 0x00);
                     break;
 
-                case OCFanKnobCommand.FanMode_GET_FAN_SUPPORT_SYS_FAN:
+                case OCFanKnobCommand.GetFanIsSystemFanSupported:
                     result = (int)(fanManager.IsSystemFanSupported ? 0x01 : 0x00);
                     break;
 
-                case OCFanKnobCommand.FanMode_GET_FAN_STATUS:
+                case OCFanKnobCommand.GetFanStatus:
                     _fanNameType = (FanNameType)lParam;
                     result = _fanStatusTemperature + (_fanStatusDuty << 8) + (_fanStatusRpm << 16);
                     break;
 
-                case OCFanKnobCommand.FanMode_GET_FAN_LOWEST_THRESHOLD:
+                case OCFanKnobCommand.GetFanLowestDuty:
                     if (lParam == 0)
                     {
                         result = _fanlowestCpuDuty;
@@ -890,7 +890,7 @@ namespace OCFanKnobController
                     }
                     break;
 
-                case OCFanKnobCommand.FanMode_GET_FAN_CURVE_COUNT:
+                case OCFanKnobCommand.GetFanCurvePointCount:
                     {
                         FanKnobMode mode = (FanKnobMode)(lParam & 0xFF);
                         FanNameType type= (FanNameType)((lParam >> 8) & 0xFF);
@@ -899,24 +899,9 @@ namespace OCFanKnobController
                     }
                     break;
 
-                case OCFanKnobCommand.FanMode_GET_FAN_CURVE_POINT_N_0:
-                case OCFanKnobCommand.FanMode_GET_FAN_CURVE_POINT_N_1:
-                case OCFanKnobCommand.FanMode_GET_FAN_CURVE_POINT_N_2:
-                case OCFanKnobCommand.FanMode_GET_FAN_CURVE_POINT_N_3:
-                case OCFanKnobCommand.FanMode_GET_FAN_CURVE_POINT_N_4:
-                case OCFanKnobCommand.FanMode_GET_FAN_CURVE_POINT_N_5:
-                case OCFanKnobCommand.FanMode_GET_FAN_CURVE_POINT_N_6:
-                case OCFanKnobCommand.FanMode_GET_FAN_CURVE_POINT_N_7:
-                case OCFanKnobCommand.FanMode_GET_FAN_CURVE_POINT_N_8:
-                case OCFanKnobCommand.FanMode_GET_FAN_CURVE_POINT_N_9:
-                case OCFanKnobCommand.FanMode_GET_FAN_CURVE_POINT_N_A:
-                case OCFanKnobCommand.FanMode_GET_FAN_CURVE_POINT_N_B:
-                case OCFanKnobCommand.FanMode_GET_FAN_CURVE_POINT_N_C:
-                case OCFanKnobCommand.FanMode_GET_FAN_CURVE_POINT_N_D:
-                case OCFanKnobCommand.FanMode_GET_FAN_CURVE_POINT_N_E:
-                case OCFanKnobCommand.FanMode_GET_FAN_CURVE_POINT_N_F:
+                case >= OCFanKnobCommand.GetFanCurvePoint and <= OCFanKnobCommand.GetFanCurvePoint + 0xF:
                     {
-                        index = wParam - (int)OCFanKnobCommand.FanMode_GET_FAN_CURVE_POINT_N_0;
+                        index = wParam - (int)OCFanKnobCommand.GetFanCurvePoint;
                         FanKnobMode mode = (FanKnobMode)(lParam & 0xFF);
                         FanNameType type = (FanNameType)((lParam >> 8) & 0xFF);
                         var pointList = fanManager.GetFanCurvePointList(mode, type);
@@ -927,7 +912,7 @@ namespace OCFanKnobController
                     }
                     break;
 
-                case OCFanKnobCommand.FanMode_GET_CRITICAL_POINT:
+                case OCFanKnobCommand.GetFanCriticalPoint:
                     {
                         FanKnobMode mode = (FanKnobMode)(lParam & 0xFF);
                         FanNameType type = (FanNameType)((lParam >> 8) & 0xFF);
@@ -944,7 +929,7 @@ namespace OCFanKnobController
 
                     break;
 
-                case OCFanKnobCommand.FanMode_SET_FAN_KNOB_MODE:
+                case OCFanKnobCommand.SetFanKnobMode:
                     if ((int)fanManager.KnobMode != lParam)
                     {
                         fanManager.ApplyKnobMode((FanKnobMode)lParam);
@@ -953,33 +938,18 @@ namespace OCFanKnobController
 
                     break;
 
-                case OCFanKnobCommand.FanMode_SET_FAN_MONITOR_STATUS:
+                case OCFanKnobCommand.SetFanMonitorEnabled:
                     _fanMonitorEnabled = lParam == 1;
                     break;
 
-                case OCFanKnobCommand.FanMode_SET_FAN_NAME_TYPE:
+                case OCFanKnobCommand.SetFanNameType:
                     _fanNameType = (FanNameType)lParam;
                     break;
 
-                case OCFanKnobCommand.FanMode_SET_FAN_CURVE_POINT_N_0:
-                case OCFanKnobCommand.FanMode_SET_FAN_CURVE_POINT_N_1:
-                case OCFanKnobCommand.FanMode_SET_FAN_CURVE_POINT_N_2:
-                case OCFanKnobCommand.FanMode_SET_FAN_CURVE_POINT_N_3:
-                case OCFanKnobCommand.FanMode_SET_FAN_CURVE_POINT_N_4:
-                case OCFanKnobCommand.FanMode_SET_FAN_CURVE_POINT_N_5:
-                case OCFanKnobCommand.FanMode_SET_FAN_CURVE_POINT_N_6:
-                case OCFanKnobCommand.FanMode_SET_FAN_CURVE_POINT_N_7:
-                case OCFanKnobCommand.FanMode_SET_FAN_CURVE_POINT_N_8:
-                case OCFanKnobCommand.FanMode_SET_FAN_CURVE_POINT_N_9:
-                case OCFanKnobCommand.FanMode_SET_FAN_CURVE_POINT_N_A:
-                case OCFanKnobCommand.FanMode_SET_FAN_CURVE_POINT_N_B:
-                case OCFanKnobCommand.FanMode_SET_FAN_CURVE_POINT_N_C:
-                case OCFanKnobCommand.FanMode_SET_FAN_CURVE_POINT_N_D:
-                case OCFanKnobCommand.FanMode_SET_FAN_CURVE_POINT_N_E:
-                case OCFanKnobCommand.FanMode_SET_FAN_CURVE_POINT_N_F:
+                case >= OCFanKnobCommand.SetFanCurvePoint and <= OCFanKnobCommand.SetFanCurvePoint + 0xF:
                     if (lParam >= 0)
                     {
-                        index = wParam - (int)OCFanKnobCommand.FanMode_SET_FAN_CURVE_POINT_N_0;
+                        index = wParam - (int)OCFanKnobCommand.SetFanCurvePoint;
                         fanManager.SetFanCurvePointList(fanManager.KnobMode, _fanNameType, index, (short)(lParam & 0xFF), (short)((lParam >> 8) & 0xFF));
                     }
                     if (lParam == -1)
@@ -991,7 +961,7 @@ namespace OCFanKnobController
                     break;
 
 
-                case OCFanKnobCommand.FanMode_SET_CRITICAL_POINT:
+                case OCFanKnobCommand.SetFanCriticalPoint:
                     if (lParam >= 0)
                     {
                         fanManager.SetFanCriticalPoint(fanManager.KnobMode, _fanNameType, (short)(lParam & 0xFF), (short)((lParam >> 8) & 0xFF), (short)((lParam >> 16) & 0xFF));
@@ -1013,77 +983,77 @@ namespace OCFanKnobController
 
             switch ((OCFanKnobCommand)wParam)
             {
-                case OCFanKnobCommand.GPUMode_GET_GPU_KNOB_MODE:
+                case OCFanKnobCommand.GetGpuKnobMode:
                     result = (int)gpuManager.KnobMode;
                     break;
 
-                case OCFanKnobCommand.GPUMode_GET_GPU_MONITOR_STATUS:
+                case OCFanKnobCommand.GetGpuMonitorEnabled:
                     result = _gpuMonitorEnabled ? 0x01 : 0x00;
                     break;
 
-                case OCFanKnobCommand.GPUMode_GET_GPU_MONITOR_COUNT:
+                case OCFanKnobCommand.GetGpuMonitorCount:
                     result = _gpuMonitorCount;
                     break;
 
-                case OCFanKnobCommand.GPUMode_GET_GPU_SUPPORT_STATUS:
+                case OCFanKnobCommand.GetGpuIsSupported:
                     result = (int)(gpuManager.IsSupported ? 0x01 : 0x00);
                     break;
 
-                case OCFanKnobCommand.GPUMode_GET_GPU_CLOCK_ADJUSTABLE:
+                case OCFanKnobCommand.GetGpuIsClockAdjustable:
                     result = (int)(gpuManager.IsClockAdjustable ? 0x01 : 0x00);
                     break;
 
-                case OCFanKnobCommand.GPUMode_GET_GPU_FAN_ADJUSTABLE:
+                case OCFanKnobCommand.GetGpuIsFanAdjustable:
                     result = (int)(gpuManager.IsFanAdjustable ? 0x01 : 0x00);
                     break;
 
-                case OCFanKnobCommand.GPUMode_GET_ADDITIONAL_SETTING_STATUS:
+                case OCFanKnobCommand.GetGpuCustomSettingMode:
                     result = (int)(gpuManager.CustomSettingMode);
                     break;
 
-                case OCFanKnobCommand.GPUMode_GET_GPU_N_FREQUENCIES:
+                case OCFanKnobCommand.GetGpuCurrentFrequency:
                     if (lParam >= 0 && _gpuMonitorList.Count > lParam)
                     {
                         result = (_gpuMonitorList[lParam].CurrentCoreClock / 1000) + ((_gpuMonitorList[lParam].CurrentMemoryClock / 1000) << 16);
                     }
                     break;
 
-                case OCFanKnobCommand.GPUMode_GET_GPU_N_BASE_FREQUENCIES:
+                case OCFanKnobCommand.GetGpuBaseFrequency:
                     if (lParam >= 0 && _gpuMonitorList.Count > lParam)
                     {
                         result = (_gpuMonitorList[lParam].BaseCoreClock / 1000) + ((_gpuMonitorList[lParam].BaseMemoryClock / 1000) << 16);
                     }
                     break;
 
-                case OCFanKnobCommand.GPUMode_GET_GPU_N_BOOST_FREQUENCIES:
+                case OCFanKnobCommand.GetGpuBoostFrequency:
                     if (lParam >= 0 && _gpuMonitorList.Count > lParam)
                     {
                         result = (_gpuMonitorList[lParam].BoostCoreClock / 1000) + ((_gpuMonitorList[lParam].BoostMemoryClock / 1000) << 16);
                     }
                     break;
 
-                case OCFanKnobCommand.GPUMode_GET_GPU_N_PSTATE:
+                case OCFanKnobCommand.GetGpuPState:
                     if (lParam >= 0 && _gpuMonitorList.Count > lParam)
                     {
                         result = _gpuMonitorList[lParam].CurrentPState;
                     }
                     break;
 
-                case OCFanKnobCommand.GPUMode_GET_GPU_N_UTILIZATION:
+                case OCFanKnobCommand.GetGpuUtilization:
                     if (lParam >= 0 && _gpuMonitorList.Count > lParam)
                     {
                         result = _gpuMonitorList[lParam].GpuUtilization + (_gpuMonitorList[lParam].FrameBufferUtilization << 8);
                     }
                     break;
 
-                case OCFanKnobCommand.GPUMode_GET_GPU_N_THERMAL:
+                case OCFanKnobCommand.GetGpuFanStatus:
                     if (lParam >= 0 && _gpuMonitorList.Count > lParam)
                     {
                         result = _gpuMonitorList[lParam].CurrentTemperature + (_gpuMonitorList[lParam].CurrentFanDuty << 8) + (_gpuMonitorList[lParam].CurrentFanRpm << 16);
                     }
                     break;
 
-                case OCFanKnobCommand.GPUMode_SET_GPU_KNOB_MODE:
+                case OCFanKnobCommand.SetGpuKnobMode:
                     if ((int)gpuManager.KnobMode != lParam)
                     {
                         gpuManager.ApplyKnobMode((GpuKnobMode)lParam);
@@ -1092,11 +1062,11 @@ namespace OCFanKnobController
 
                     break;
 
-                case OCFanKnobCommand.GPUMode_SET_GPU_MONITOR_STATUS:
+                case OCFanKnobCommand.SetGpuMonitorEnabled:
                     _gpuMonitorEnabled = lParam == 0x01;
                     break;
 
-                case OCFanKnobCommand.GPUMode_SET_ADDITIONAL_SETTING_STATUS:
+                case OCFanKnobCommand.SetGpuCustomSettingMode:
                     if ((int)gpuManager.CustomSettingMode != lParam)
                     {
                         gpuManager.ChangeCustomSettingMode((GpuKnobMode)lParam);

@@ -8,12 +8,12 @@ using Xunit;
 namespace Suite.Tests.FanKnob
 {
     /// <summary>
-    /// The tuning service installed in the service-manager stand-in, started by the knob as on Windows.
+    /// The tuning service installed in the service-manager stand-in, started by the knob as on Windows,
+    /// over the driver stand-in; the machine is a known model.
     /// </summary>
-    [Collection("XTU3SERVICE")]
-    public class CpuKnobTests : IDisposable
+    public static class TuningService
     {
-        public CpuKnobTests()
+        public static void Install()
         {
             TestRegistry.Identity("MS-B913", "Z270", "i7k", "Intel(R) Core(TM) i7-7700K CPU @ 4.20GHz");
             string bin = Path.GetDirectoryName(typeof(TuningDriverStandIn).Assembly.Location);
@@ -21,15 +21,24 @@ namespace Suite.Tests.FanKnob
             Directory.CreateDirectory(scm);
             File.WriteAllText(Path.Combine(scm, "XTU3SERVICE.service"), Path.Combine(bin, "XtuService.exe"));
             Environment.SetEnvironmentVariable("SCM_STANDIN_FOLDER", scm);
-            Environment.SetEnvironmentVariable("MONO_PATH", Environment.GetEnvironmentVariable("MONO_PATH") + ":" + bin);
+            if (!Environment.GetEnvironmentVariable("MONO_PATH").EndsWith(bin))
+                Environment.SetEnvironmentVariable("MONO_PATH", Environment.GetEnvironmentVariable("MONO_PATH") + ":" + bin);
             Environment.SetEnvironmentVariable("BRAVAREX_DRIVER_WRAPPER", typeof(TuningDriverStandIn).AssemblyQualifiedName);
         }
 
-        public void Dispose()
+        public static void Stop()
         {
             OCFanKnobLibrary.XtuService.StopXtuService(5000);
             Environment.SetEnvironmentVariable("BRAVAREX_DRIVER_WRAPPER", null);
         }
+    }
+
+    [Collection("XTU3SERVICE")]
+    public class CpuKnobTests : IDisposable
+    {
+        public CpuKnobTests() => TuningService.Install();
+
+        public void Dispose() => TuningService.Stop();
 
         static decimal Control(string name)
         {

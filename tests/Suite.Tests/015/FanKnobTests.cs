@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Suite.Tests.FanKnob
 {
-    [Collection("Fan knob")]
+    [Collection("XTU3SERVICE")]
     public class FanKnobTests
     {
         public FanKnobTests() => TestRegistry.Identity("MS-B913", "Z270", "i7k", "Intel(R) Core(TM) i7-7700K CPU @ 4.20GHz");

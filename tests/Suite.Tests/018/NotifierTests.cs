@@ -63,12 +63,15 @@ namespace Suite.Tests.Notifier
         public void AForwardedEventReachesTheNotifierAndClosingReleasesIt()
         {
             long mark = LogTests.Mark();
-            var form = new MainForm(-1, -1);
-            form.Show();
-            Assert.False(form.Visible);
-            var message = Message.Create(form.Handle, (int)WndMsg.WM_SERVICE_CALL_EVENT, (IntPtr)WMIHookSrvCallEventType.CHARGER_STATUS_NOTIFY, (IntPtr)1);
-            typeof(MainForm).GetMethod("DefWndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { message });
-            form.Close();
+            UiThread.Run(() =>
+            {
+                var form = new MainForm(-1, -1);
+                form.Show();
+                Assert.False(form.Visible);
+                var message = Message.Create(form.Handle, (int)WndMsg.WM_SERVICE_CALL_EVENT, (IntPtr)WMIHookSrvCallEventType.CHARGER_STATUS_NOTIFY, (IntPtr)1);
+                typeof(MainForm).GetMethod("DefWndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { message });
+                form.Close();
+            });
 
             string[] lines = LogTests.Since(mark);
             Assert.Equal(new[] { "ServiceEvent -1 -1", "ServiceEvent -1 has no handler", "ServiceEvent 18 1" }, lines.Take(3));
