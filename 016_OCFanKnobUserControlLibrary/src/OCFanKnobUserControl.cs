@@ -39,19 +39,19 @@ namespace OCFanKnobUserControlLibrary
         static private double _cpuMaxCpuSpeed = 0;
         static private bool _cpuIsSupported = false;
         static private bool _cpuIsCoreRatioAdjustable = false;
-        static private CpuKnobMode _cpuKnobMode = CpuKnobMode.CpuGamingMode;
-        static private CpuKnobMode _cpuDefaultKnobMode = CpuKnobMode.CpuGamingMode;
+        static private CpuKnobMode _cpuKnobMode = CpuKnobMode.Gaming;
+        static private CpuKnobMode _cpuDefaultKnobMode = CpuKnobMode.Gaming;
         //fan
-        static private FanKnobMode _fanKnobMode = FanKnobMode.FanGamingMode;
-        static private FanKnobMode _fanDefaultKnobMode = FanKnobMode.FanGamingMode;
-        static private FanNameType _fanNameType = FanNameType.CpuFan;
+        static private FanKnobMode _fanKnobMode = FanKnobMode.Gaming;
+        static private FanKnobMode _fanDefaultKnobMode = FanKnobMode.Gaming;
+        static private FanNameType _fanNameType = FanNameType.Cpu;
         static private bool _fanIsCpuFanSupported = false;
         static private bool _fanIsSystemFanSupported = false;
         static private int _lowestCpuFanDuty = 0;
         static private int _lowestSystemFanDuty = 0;
         //gpu
         static private int _gpuMonitorCount = 0;
-        static private GpuKnobMode _gpuKnobMode = GpuKnobMode.GpuGamingMode;
+        static private GpuKnobMode _gpuKnobMode = GpuKnobMode.Gaming;
         static private bool _gpuIsSupported = false;
         static private bool _gpuIsClockAdjustable = false;
         static private bool _gpuIsFanAdjustable = false;
@@ -164,7 +164,7 @@ namespace OCFanKnobUserControlLibrary
 
                     // A nonzero reply means the controller's message window exists and is
                     // answering SendMessage. It is zero while FindWindow finds nothing.
-                    controllerHandle = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_OCFAN_KNOB_MSG, OCFanKnobCommand.GetOCFanKnobMessageFormHandle, 0);
+                    controllerHandle = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.Common, OCFanKnobCommand.MessageFormHandle, 0);
                     Log.WriteLine("OCFanKnobUserControl.ctor: wait OCFanKnobController message form ready handle:" + controllerHandle.ToString() + " timeout:" + i.ToString());
                     if (controllerHandle != 0)
                     {
@@ -192,7 +192,7 @@ namespace OCFanKnobUserControlLibrary
                         // Sent again because OnVisualParentChanged may have sent the handle before
                         // the controller window existed, and that earlier send would have reached
                         // nothing.
-                        SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_OCFAN_KNOB_MSG, OCFanKnobCommand.SetOpptinalReportWindowHandle, parentWindowHandle.ToInt32());
+                        SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.Common, OCFanKnobCommand.AddUIWindowHandle, parentWindowHandle.ToInt32());
                         Log.WriteLine("delayedInitialize: send UI hwndSource.Handle=" + parentWindowHandle.ToInt32().ToString() + " to controller");
                     }
                     //此法使用到 knobFormHandle, 因此要在確定送 handle 給 controller 的時候才可呼叫
@@ -239,24 +239,24 @@ namespace OCFanKnobUserControlLibrary
             initializeGpuControl();
             //button onclick event          
             OverclockingModeButton.Click += (sender, e) => {
-                applyCpuKnobMode(CpuKnobMode.CpuOverclockingMode);
-                applyFanKnobMode(FanKnobMode.FanNoiseProtectMode);
-                applyGpuKnobMode(GpuKnobMode.GpuOverclockingMode);
+                applyCpuKnobMode(CpuKnobMode.Overclocking);
+                applyFanKnobMode(FanKnobMode.Overclocking);
+                applyGpuKnobMode(GpuKnobMode.Overclocking);
             };
             GamingModeButton.Click += (sender, e) => {
-                applyCpuKnobMode(CpuKnobMode.CpuGamingMode);
-                applyFanKnobMode(FanKnobMode.FanGamingMode);
-                applyGpuKnobMode(GpuKnobMode.GpuGamingMode);
+                applyCpuKnobMode(CpuKnobMode.Gaming);
+                applyFanKnobMode(FanKnobMode.Gaming);
+                applyGpuKnobMode(GpuKnobMode.Gaming);
             };
             SilentModeButton.Click += (sender, e) => {
-                applyCpuKnobMode(CpuKnobMode.CpuSilentMode);
-                applyFanKnobMode(FanKnobMode.FanAutoMode);
-                applyGpuKnobMode(GpuKnobMode.GpuSilentMode);
+                applyCpuKnobMode(CpuKnobMode.Silent);
+                applyFanKnobMode(FanKnobMode.Silent);
+                applyGpuKnobMode(GpuKnobMode.Silent);
             };
             CustomModeButton.Click += (sender, e) => {
-                applyCpuKnobMode(CpuKnobMode.CpuCustomMode);
-                applyFanKnobMode(FanKnobMode.FanCustomMode);
-                applyGpuKnobMode(GpuKnobMode.GpuCustomMode);
+                applyCpuKnobMode(CpuKnobMode.Custom);
+                applyFanKnobMode(FanKnobMode.Custom);
+                applyGpuKnobMode(GpuKnobMode.Custom);
             };
             //system information
             systemInfoWindow.Width = 858;
@@ -308,9 +308,9 @@ namespace OCFanKnobUserControlLibrary
             if (newState)
             {
                 //reset control state
-                SendCommandToOCFanKnob(OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_ResetTelemetry, 1);
-                SendCommandToOCFanKnob(OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_ResetTelemetry, 1);
-                SendCommandToOCFanKnob(OCFanKnobMessage.OCFAN_GPU_MSG, OCFanKnobCommand.Gpu_ResetTelemetry, 1);
+                SendCommandToOCFanKnob(OCFanKnobMessage.CpuKnob, OCFanKnobCommand.SetCpuMonitorEnabled, 1);
+                SendCommandToOCFanKnob(OCFanKnobMessage.FanKnob, OCFanKnobCommand.SetFanMonitorEnabled, 1);
+                SendCommandToOCFanKnob(OCFanKnobMessage.GpuKnob, OCFanKnobCommand.SetGpuMonitorEnabled, 1);
                 //initialize token and task
                 cts = new CancellationTokenSource();
                 // Each start creates a new token source. statusUpdateTaskRun reads the cts field,
@@ -323,9 +323,9 @@ namespace OCFanKnobUserControlLibrary
                 //window may not be closed. just set it to hide
                 systemInfoWindow.Hide();
                 //put status codes into reset at first
-                SendCommandToOCFanKnob(OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_ResetTelemetry, 0);
-                SendCommandToOCFanKnob(OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_ResetTelemetry, 0);
-                SendCommandToOCFanKnob(OCFanKnobMessage.OCFAN_GPU_MSG, OCFanKnobCommand.Gpu_ResetTelemetry, 0);
+                SendCommandToOCFanKnob(OCFanKnobMessage.CpuKnob, OCFanKnobCommand.SetCpuMonitorEnabled, 0);
+                SendCommandToOCFanKnob(OCFanKnobMessage.FanKnob, OCFanKnobCommand.SetFanMonitorEnabled, 0);
+                SendCommandToOCFanKnob(OCFanKnobMessage.GpuKnob, OCFanKnobCommand.SetGpuMonitorEnabled, 0);
                 //then stop the status update task
                 if (!cts.IsCancellationRequested)
                 {
@@ -347,7 +347,7 @@ namespace OCFanKnobUserControlLibrary
             while (!cts.Token.IsCancellationRequested)
             {
                 //check controller status while app run
-                if (SendCommandToOCFanKnob(OCFanKnobMessage.OCFAN_OCFAN_KNOB_MSG, OCFanKnobCommand.GetStatus, 0) == 1)
+                if (SendCommandToOCFanKnob(OCFanKnobMessage.Common, OCFanKnobCommand.GetExceptionLevel, 0) == 1)
                 {
                     this.Dispatcher.Invoke(() => {
                         landingGridShowFatalMessage();
@@ -420,7 +420,7 @@ namespace OCFanKnobUserControlLibrary
             {
                 parentWindowHandle = hwndSource.Handle;
                 //要求 OCFanKnob 回傳訊息
-                SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_OCFAN_KNOB_MSG, OCFanKnobCommand.SetOpptinalReportWindowHandle, hwndSource.Handle.ToInt32());
+                SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.Common, OCFanKnobCommand.AddUIWindowHandle, hwndSource.Handle.ToInt32());
                 Log.WriteLine("OnVisualParentChanged: send UI hwndSource.Handle=" + hwndSource.Handle.ToInt32().ToString() + " to controller");
             }
             // The hook is created only once. It is added to the HwndSource of the window present
@@ -437,7 +437,7 @@ namespace OCFanKnobUserControlLibrary
         {
             // Only the controller's custom message is handled. handled stays false, so every other
             // message continues to the window's normal processing.
-            if (msg != (int)OCFanKnobMessage.OCFAN_OCFAN_KNOB_MSG)
+            if (msg != (int)OCFanKnobMessage.Common)
             {
                 //do nothing
                 return IntPtr.Zero;
@@ -446,40 +446,40 @@ namespace OCFanKnobUserControlLibrary
             switch ((OCFanKnobCommand)wParam.ToInt32())
             {
                 //ConfigSet
-                case OCFanKnobCommand.OnConfigFileLoaded:
+                case OCFanKnobCommand.ConfigFileLoaded:
                     Log.WriteLine("hookedWndProc: OCFanKnobCommand.ConfigFileLoaded event received lParam: " + lParam.ToInt32().ToString());
                     break;
-                case OCFanKnobCommand.OnInitializePropertiesChanged:
+                case OCFanKnobCommand.InitializePropertiesChanged:
                     hookedWndProc_OnInitializePropertiesChanged(lParam.ToInt32());
                     break;
                 //BoardButtonControl
-                case OCFanKnobCommand.OnHardwareButtonPressed:
+                case OCFanKnobCommand.HardwareButtonPressed:
                     // lParam 1 means the hardware button was switched on. Any other value means
                     // off.
                     hookedWndProc_OnHardwareButtonPressed(lParam.ToInt32()==1);
                     break;
                 //CpuControl
-                case OCFanKnobCommand.Cpu_OnKnobModeChanged:
+                case OCFanKnobCommand.CpuKnobModeChanged:
                     hookedWndProc_OnCpuKnobModeChanged((CpuKnobMode)lParam.ToInt32());
                     break;
-                case OCFanKnobCommand.Cpu_OnActiveCoresRatioChanged:
+                case OCFanKnobCommand.CpuActiveCoresRatioChanged:
                     hookedWndProc_OnCpuActiveCoresRatioChanged();
                     break;
-                case OCFanKnobCommand.Cpu_OnPowerPlanChanged:
+                case OCFanKnobCommand.CpuPowerPlanChanged:
                     hookedWndProc_OnCpuPowerPlanChanged((PowerPlanType)lParam.ToInt32());
                     break;
                 //FanControl
-                case OCFanKnobCommand.Fan_OnKnobModeChanged:
+                case OCFanKnobCommand.FanKnobModeChanged:
                     hookedWndProc_OnFanKnobModeChanged((FanKnobMode)lParam.ToInt32());
                     break;
-                case OCFanKnobCommand.Fan_OnCurvePointChanged:
+                case OCFanKnobCommand.FanCurvePointChanged:
                     hookedWndProc_OnFanCurvePointChanged();
                     break;
                 //GpuControl
-                case OCFanKnobCommand.Gpu_OnKnobModeChanged:
+                case OCFanKnobCommand.GpuKnobModeChanged:
                     hookedWndProc_OnGpuKnobModeChanged((GpuKnobMode)lParam.ToInt32());
                     break;
-                case OCFanKnobCommand.Gpu_OnCustomSettingModeChanged:
+                case OCFanKnobCommand.GpuCustomSettingModeChanged:
                     hookedWndProc_OnGpuCustomSettingModeChanged((GpuKnobMode)lParam.ToInt32());
                     break;
             }
@@ -506,16 +506,16 @@ namespace OCFanKnobUserControlLibrary
                 if (activated)
                 {
                     OverclockingModeButton.IsChecked = true;
-                    _cpuKnobMode = CpuKnobMode.CpuOverclockingMode;
-                    _fanKnobMode = FanKnobMode.FanNoiseProtectMode;
-                    _gpuKnobMode = GpuKnobMode.GpuOverclockingMode;
+                    _cpuKnobMode = CpuKnobMode.Overclocking;
+                    _fanKnobMode = FanKnobMode.Overclocking;
+                    _gpuKnobMode = GpuKnobMode.Overclocking;
                 }
                 else
                 {
                     GamingModeButton.IsChecked = true;
-                    _cpuKnobMode = CpuKnobMode.CpuGamingMode;
-                    _fanKnobMode = FanKnobMode.FanGamingMode;
-                    _gpuKnobMode = GpuKnobMode.GpuGamingMode;
+                    _cpuKnobMode = CpuKnobMode.Gaming;
+                    _fanKnobMode = FanKnobMode.Gaming;
+                    _gpuKnobMode = GpuKnobMode.Gaming;
                 }
                 // Only the local fields and the UI change here. No Set*KnobMode command is sent
                 // back to the controller.
@@ -564,9 +564,9 @@ namespace OCFanKnobUserControlLibrary
             {
                 // Setting IsChecked from code does not raise Click, so this does not send
                 // Cpu_SetPowerPlan back to the controller.
-                if (CpuHighPerformanceCheckBox.IsChecked != (powerPlan == PowerPlanType.PerformancePlan))
+                if (CpuHighPerformanceCheckBox.IsChecked != (powerPlan == PowerPlanType.HighPerformance))
                 {
-                    CpuHighPerformanceCheckBox.IsChecked = (powerPlan == PowerPlanType.PerformancePlan);
+                    CpuHighPerformanceCheckBox.IsChecked = (powerPlan == PowerPlanType.HighPerformance);
                 }
             }
             else
@@ -577,28 +577,28 @@ namespace OCFanKnobUserControlLibrary
                 bool modeChanged = false;
 
                 // powerPlan holds a single value, so at most one of these three branches runs.
-                if (powerPlan == PowerPlanType.PerformancePlan && OverclockingModeButton.IsChecked == false)
+                if (powerPlan == PowerPlanType.HighPerformance && OverclockingModeButton.IsChecked == false)
                 {
                     OverclockingModeButton.IsChecked = true;
-                    _cpuKnobMode = CpuKnobMode.CpuOverclockingMode;
-                    _fanKnobMode = FanKnobMode.FanNoiseProtectMode;
-                    _gpuKnobMode = GpuKnobMode.GpuOverclockingMode;
+                    _cpuKnobMode = CpuKnobMode.Overclocking;
+                    _fanKnobMode = FanKnobMode.Overclocking;
+                    _gpuKnobMode = GpuKnobMode.Overclocking;
                     modeChanged = true;
                 }
-                if (powerPlan == PowerPlanType.BalancedPlan && GamingModeButton.IsChecked == false)
+                if (powerPlan == PowerPlanType.Balanced && GamingModeButton.IsChecked == false)
                 {
                     GamingModeButton.IsChecked = true;
-                    _cpuKnobMode = CpuKnobMode.CpuGamingMode;
-                    _fanKnobMode = FanKnobMode.FanGamingMode;
-                    _gpuKnobMode = GpuKnobMode.GpuGamingMode;
+                    _cpuKnobMode = CpuKnobMode.Gaming;
+                    _fanKnobMode = FanKnobMode.Gaming;
+                    _gpuKnobMode = GpuKnobMode.Gaming;
                     modeChanged = true;
                 }
-                if (powerPlan == PowerPlanType.PowerSaverPlan && SilentModeButton.IsChecked == false)
+                if (powerPlan == PowerPlanType.PowerSaver && SilentModeButton.IsChecked == false)
                 {
                     SilentModeButton.IsChecked = true;
-                    _cpuKnobMode = CpuKnobMode.CpuSilentMode;
-                    _fanKnobMode = FanKnobMode.FanAutoMode;
-                    _gpuKnobMode = GpuKnobMode.GpuSilentMode;
+                    _cpuKnobMode = CpuKnobMode.Silent;
+                    _fanKnobMode = FanKnobMode.Silent;
+                    _gpuKnobMode = GpuKnobMode.Silent;
                     modeChanged = true;
                 }
                 if (modeChanged)
@@ -654,27 +654,27 @@ namespace OCFanKnobUserControlLibrary
             // names are only logged and change nothing.
             if (modeName.Equals("Gaming"))
             {
-                applyCpuKnobMode(CpuKnobMode.CpuGamingMode);
-                applyFanKnobMode(FanKnobMode.FanGamingMode);
-                applyGpuKnobMode(GpuKnobMode.GpuGamingMode);
+                applyCpuKnobMode(CpuKnobMode.Gaming);
+                applyFanKnobMode(FanKnobMode.Gaming);
+                applyGpuKnobMode(GpuKnobMode.Gaming);
             }
             else if (modeName.Equals("Overclocking"))
             {
-                applyCpuKnobMode(CpuKnobMode.CpuOverclockingMode);
-                applyFanKnobMode(FanKnobMode.FanNoiseProtectMode);
-                applyGpuKnobMode(GpuKnobMode.GpuOverclockingMode);
+                applyCpuKnobMode(CpuKnobMode.Overclocking);
+                applyFanKnobMode(FanKnobMode.Overclocking);
+                applyGpuKnobMode(GpuKnobMode.Overclocking);
             }
             else if (modeName.Equals("Silent"))
             {
-                applyCpuKnobMode(CpuKnobMode.CpuSilentMode);
-                applyFanKnobMode(FanKnobMode.FanAutoMode);
-                applyGpuKnobMode(GpuKnobMode.GpuSilentMode);
+                applyCpuKnobMode(CpuKnobMode.Silent);
+                applyFanKnobMode(FanKnobMode.Silent);
+                applyGpuKnobMode(GpuKnobMode.Silent);
             }
             else if (modeName.Equals("Custom"))
             {
-                applyCpuKnobMode(CpuKnobMode.CpuCustomMode);
-                applyFanKnobMode(FanKnobMode.FanCustomMode);
-                applyGpuKnobMode(GpuKnobMode.GpuCustomMode);
+                applyCpuKnobMode(CpuKnobMode.Custom);
+                applyFanKnobMode(FanKnobMode.Custom);
+                applyGpuKnobMode(GpuKnobMode.Custom);
             }
             else
             {
@@ -689,15 +689,15 @@ namespace OCFanKnobUserControlLibrary
             // sends nothing.
             if(lParamKnobType == 0 || lParamKnobType == 1)
             {
-                SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_OCFAN_KNOB_MSG, OCFanKnobCommand.ReloadConfigFile, 1);
+                SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.Common, OCFanKnobCommand.ReloadConfigFile, 1);
             }
             if (lParamKnobType == 0 || lParamKnobType == 2)
             {
-                SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_OCFAN_KNOB_MSG, OCFanKnobCommand.ReloadConfigFile, 2);
+                SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.Common, OCFanKnobCommand.ReloadConfigFile, 2);
             }
             if (lParamKnobType == 0 || lParamKnobType == 3)
             {
-                SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_OCFAN_KNOB_MSG, OCFanKnobCommand.ReloadConfigFile, 3);
+                SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.Common, OCFanKnobCommand.ReloadConfigFile, 3);
             }
         }
         internal void applyCpuKnobMode(CpuKnobMode cpuKnobMode)
@@ -705,7 +705,7 @@ namespace OCFanKnobUserControlLibrary
             _cpuKnobMode = cpuKnobMode;
             // The field is set and the command sent before the UI update, because updateCpuControl
             // asks the controller for the power plan of this mode.
-            SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_SetKnobMode, (int)cpuKnobMode);
+            SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.SetCpuKnobMode, (int)cpuKnobMode);
             updateCpuControl(cpuKnobMode);
         }
         internal void applyFanKnobMode(FanKnobMode fanKnobMode)
@@ -714,31 +714,31 @@ namespace OCFanKnobUserControlLibrary
             // The UI is updated even when no fan is supported and nothing is sent.
             if (_fanIsCpuFanSupported || _fanIsSystemFanSupported) //this function should be managed in controller. This is to avoid unnessary send and unhandled error
             {
-                SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_SetKnobMode, (int)fanKnobMode);
+                SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.SetFanKnobMode, (int)fanKnobMode);
             }
             updateFanControl(fanKnobMode, _fanNameType);
         }
         internal void applyGpuKnobMode(GpuKnobMode gpuKnobMode)
         {
             _gpuKnobMode = gpuKnobMode;
-            SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_GPU_MSG, OCFanKnobCommand.Gpu_SetKnobMode, (int)gpuKnobMode);
+            SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.GpuKnob, OCFanKnobCommand.SetGpuKnobMode, (int)gpuKnobMode);
             updateGpuControl(gpuKnobMode);
         }
 
         private void initializeCpuControl()
         {
             //const
-            _cpuKnobMode = (CpuKnobMode)SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_GetKnobMode, 0);
-            _cpuPhysicalCoreCount = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_GetPhysicalCoreCount, 0);
-            _cpuIsSupported = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_IsCpuSupported, 0) == 1;
-            _cpuIsCoreRatioAdjustable = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_IsCoreRatioAdjustable, 0) == 1;
-            _cpuMaxCoreRatio = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_GetMaxCoreRatio, 0);
-            _cpuMinCoreRatio = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_GetMinCoreRatio, 0);
+            _cpuKnobMode = (CpuKnobMode)SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.GetCpuKnobMode, 0);
+            _cpuPhysicalCoreCount = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.GetCpuPhysicalCoreCount, 0);
+            _cpuIsSupported = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.GetCpuIsSupported, 0) == 1;
+            _cpuIsCoreRatioAdjustable = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.GetCpuIsCoreRatioAdjustable, 0) == 1;
+            _cpuMaxCoreRatio = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.GetCpuMaxCoreRatio, 0);
+            _cpuMinCoreRatio = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.GetCpuMinCoreRatio, 0);
             // The controller reports MHz. Dividing by 1000 gives GHz, for example 4700 becomes
             // 4.7. Zero leaves the frequency ring scale blank.
-            _cpuMaxCpuSpeed = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_GetMaxCpuSpeed, 0) / 1000.0; //MHz->GHz
+            _cpuMaxCpuSpeed = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.GetCpuMaxCpuSpeed, 0) / 1000.0; //MHz->GHz
             _cpuIsCoreRatioAdjustable = false;
-            _cpuDefaultKnobMode = (CpuKnobMode)SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_GetDefaultKnobMode, 0);
+            _cpuDefaultKnobMode = (CpuKnobMode)SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.GetCpuDefaultKnobMode, 0);
 
             //set const textblock
             CpuLogicalProcessorsText.Text = Environment.ProcessorCount.ToString();
@@ -781,18 +781,18 @@ namespace OCFanKnobUserControlLibrary
             //event
             CpuHighPerformanceCheckBox.Click += (sender, e) => {
                 // Unchecking sends Undefined rather than a specific plan.
-                var cpuPowerPlan = PowerPlanType.Undefined;
+                var cpuPowerPlan = PowerPlanType.Default;
                 if (CpuHighPerformanceCheckBox.IsChecked == true)
                 {
-                    cpuPowerPlan = PowerPlanType.PerformancePlan;
+                    cpuPowerPlan = PowerPlanType.HighPerformance;
                 }
-                SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_SetPowerPlan, (int)cpuPowerPlan);
+                SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.SetCpuPowerPlan, (int)cpuPowerPlan);
             };
             CpuResetDefaultButton.Click += (sender, e) => {
                 //load default cpu power plan
-                var cpuPowerPlan = (PowerPlanType)SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_GetPowerPlan, (int)_cpuDefaultKnobMode);
-                CpuHighPerformanceCheckBox.IsChecked = cpuPowerPlan == PowerPlanType.PerformancePlan;
-                SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_SetPowerPlan, (int)cpuPowerPlan);
+                var cpuPowerPlan = (PowerPlanType)SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.GetCpuPowerPlan, (int)_cpuDefaultKnobMode);
+                CpuHighPerformanceCheckBox.IsChecked = cpuPowerPlan == PowerPlanType.HighPerformance;
+                SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.SetCpuPowerPlan, (int)cpuPowerPlan);
                 //load default cpu active core ratio
 
                 for (int i = 0; i < _cpuPhysicalCoreCount; i++)
@@ -800,7 +800,7 @@ namespace OCFanKnobUserControlLibrary
                     // The low 16 bits hold the core index and the high 16 bits hold the knob mode.
                     // For example, core 3 with a mode value of 2 is 3 + 131072 = 131075.
                     int sendValue = i + ((int)_cpuDefaultKnobMode << 16);
-                    int existValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_GetActiveCoresRatio, sendValue);
+                    int existValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.GetCpuActiveCoresRatio, sendValue);
                     // Only positive ratios are written back. A zero or negative reply leaves that
                     // core as it is.
                     if (existValue > 0)
@@ -808,12 +808,12 @@ namespace OCFanKnobUserControlLibrary
                         // Same packing with the ratio in the high half. Core 3 with ratio 45 gives
                         // 3 + 45 * 65536 = 2949123.
                         sendValue = i + (existValue << 16);//to keep the same value
-                        SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_SetActiveCoresRatio, sendValue);
+                        SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.SetCpuActiveCoresRatio, sendValue);
                     }
                 }
                 // Sent once after all per-core writes. The fan curve writes use the same -1 after
                 // their point writes.
-                SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_SetActiveCoresRatio, -1);
+                SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.SetCpuActiveCoresRatio, -1);
             };
 
             //additional status view control
@@ -831,13 +831,13 @@ namespace OCFanKnobUserControlLibrary
         private void updateCpuControl(CpuKnobMode knobMode)
         {
             //cpu clock checkbox
-            PowerPlanType powerPlan = (PowerPlanType)SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_GetPowerPlan, (int)knobMode);
-            CpuHighPerformanceCheckBox.IsChecked = (powerPlan == PowerPlanType.PerformancePlan);
+            PowerPlanType powerPlan = (PowerPlanType)SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.GetCpuPowerPlan, (int)knobMode);
+            CpuHighPerformanceCheckBox.IsChecked = (powerPlan == PowerPlanType.HighPerformance);
             // The checkbox is only shown in Custom mode. The reset button also needs a supported
             // CPU with adjustable core ratios.
-            CpuHighPerformanceCheckBox.Visibility = (knobMode == CpuKnobMode.CpuCustomMode) ? Visibility.Visible : Visibility.Hidden;
+            CpuHighPerformanceCheckBox.Visibility = (knobMode == CpuKnobMode.Custom) ? Visibility.Visible : Visibility.Hidden;
             //cpu oc reset button
-            CpuResetDefaultButton.Visibility = (knobMode == CpuKnobMode.CpuCustomMode && _cpuIsSupported && _cpuIsCoreRatioAdjustable) ? Visibility.Visible : Visibility.Hidden;
+            CpuResetDefaultButton.Visibility = (knobMode == CpuKnobMode.Custom && _cpuIsSupported && _cpuIsCoreRatioAdjustable) ? Visibility.Visible : Visibility.Hidden;
         }
 
         /// <summary>
@@ -846,23 +846,23 @@ namespace OCFanKnobUserControlLibrary
         /// </summary>
         private void updateCpuStatusValue()
         {
-            int tmpValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_GetTelemetryInformationPart1, 0);
+            int tmpValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.GetCpuPackageStatus, 0);
             // The low 16 bits are hundredths of a watt, so 4550 is shown as 45.50 W.
             statusViewItemList.SetItemStatusValue("cpu_package_tdp", ((tmpValue) & 0xFFFF) / 100.0);
-            tmpValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_GetTelemetryInformationPart2, 0);
+            tmpValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.GetCpuCoreStatus, 0);
             statusViewItemList.SetItemStatusValue("cpu_core_tdp", ((tmpValue) & 0xFFFF) / 100.0);
             // The high 16 bits of the same word are thousandths of a volt, so 1200 is shown as
             // 1.200 V.
             statusViewItemList.SetItemStatusValue("cpu_core_voltage", ((tmpValue >> 16) & 0xFFFF) / 1000.0);
-            tmpValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_GetTelemetryInformationPart3, 0);
+            tmpValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.GetCpuActiveCoreCount, 0);
             statusViewItemList.SetItemStatusValue("cpu_active_core_count", tmpValue);
-            tmpValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_GetTelemetryInformationPart4, 0);
+            tmpValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.GetCpuReferenceClockFrequency, 0);
             statusViewItemList.SetItemStatusValue("cpu_ref_clock_freq", tmpValue / 1000.0); //MHz
-            tmpValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_GetTelemetryInformationPart5, 0);
+            tmpValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.GetCpuProcessorCacheFrequency, 0);
             statusViewItemList.SetItemStatusValue("cpu_proc_cache_freq", tmpValue / 1000.0); //MHz -> GHz
-            tmpValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_GetTelemetryInformationPart6, 0);
+            tmpValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.GetCpuMemoryFrequency, 0);
             statusViewItemList.SetItemStatusValue("cpu_mem_freq", tmpValue / 1000.0); //MHz
-            tmpValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_CPU_MSG, OCFanKnobCommand.Cpu_GetTelemetryInformationPart7, 0);
+            tmpValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.CpuKnob, OCFanKnobCommand.GetCpuMaxCoreFrequency, 0);
 
             // Uses the same /1000 scale as _cpuMaxCpuSpeed, so the two can be compared. With 4200
             // and a maximum of 4.7, the ratio is about 0.894. The ratio is not clamped here.
@@ -896,12 +896,12 @@ namespace OCFanKnobUserControlLibrary
         private void initializeFanControl()
         {
             //const and default value
-            _fanKnobMode = (FanKnobMode)SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_GetKnobMode, 0);
-            _fanIsCpuFanSupported = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_IsCpuFanSupported, 0) == 1;
-            _fanIsSystemFanSupported = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_IsSystemFanSupported, 0) == 1;
+            _fanKnobMode = (FanKnobMode)SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.GetFanKnobMode, 0);
+            _fanIsCpuFanSupported = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.GetFanIsCpuFanSupported, 0) == 1;
+            _fanIsSystemFanSupported = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.GetFanIsSystemFanSupported, 0) == 1;
             // The caption gets narrower only when both fan radio buttons are shown next to it.
             FanCurveCaptionTextBlock.Width = (_fanIsCpuFanSupported && _fanIsSystemFanSupported) ? 125.0 : 230.0;
-            _fanDefaultKnobMode = (FanKnobMode)SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_GetDefaultKnobMode, 0);
+            _fanDefaultKnobMode = (FanKnobMode)SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.GetFanDefaultKnobMode, 0);
             FanCurveGrid.Visibility = Visibility.Hidden;
             FanNameCpuRadioButton.Visibility = Visibility.Hidden;
             FanNameSystemRadioButton.Visibility = Visibility.Hidden;
@@ -913,7 +913,7 @@ namespace OCFanKnobUserControlLibrary
                 // button never triggers a curve reload.
                 FanNameCpuRadioButton.Checked += (sender, e) =>
                 {
-                    updateFanControl(_fanKnobMode, FanNameType.CpuFan);
+                    updateFanControl(_fanKnobMode, FanNameType.Cpu);
                 };
             }
             if (_fanIsSystemFanSupported)
@@ -922,7 +922,7 @@ namespace OCFanKnobUserControlLibrary
                 FanNameSystemRadioButton.Visibility = Visibility.Visible;
                 FanNameSystemRadioButton.Checked += (sender, e) =>
                 {
-                    updateFanControl(_fanKnobMode, FanNameType.SystemFan);
+                    updateFanControl(_fanKnobMode, FanNameType.System);
                 };
             }
             // The CPU fan is the default unless only the system fan is supported. With neither
@@ -930,24 +930,24 @@ namespace OCFanKnobUserControlLibrary
             if ((!_fanIsCpuFanSupported) && _fanIsSystemFanSupported)
             {
                 FanNameSystemRadioButton.IsChecked = true;
-                updateFanControl(_fanKnobMode, FanNameType.SystemFan);
+                updateFanControl(_fanKnobMode, FanNameType.System);
             }
             else
             {
                 // Setting IsChecked raises the Checked handler if it is attached, so
                 // updateFanControl can run twice here with the same arguments.
                 FanNameCpuRadioButton.IsChecked = true;
-                updateFanControl(_fanKnobMode, FanNameType.CpuFan);
+                updateFanControl(_fanKnobMode, FanNameType.Cpu);
             }
             if (_fanIsCpuFanSupported)
             {
                 // The reserved duty is the lowest Y a thumb of this fan can be dragged to, as
                 // enforced in onFanCurveGridMouseMove.
-                _lowestCpuFanDuty = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_GetOptinalReservedDutyCycle, (int)FanNameType.CpuFan);
+                _lowestCpuFanDuty = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.GetFanLowestDuty, (int)FanNameType.Cpu);
             }
             if (_fanIsSystemFanSupported)
             {
-                _lowestSystemFanDuty = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_GetOptinalReservedDutyCycle, (int)FanNameType.SystemFan);
+                _lowestSystemFanDuty = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.GetFanLowestDuty, (int)FanNameType.System);
             }
             FanCurveGrid.PreviewMouseLeftButtonDown += onFanCurveGridMouseDown;
             FanCurveGrid.PreviewMouseMove += onFanCurveGridMouseMove;
@@ -975,11 +975,11 @@ namespace OCFanKnobUserControlLibrary
             
             FanResetDefaultButton.Click += (sender, e)=> {
                 //load control points at first
-                int count = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_GetCurvePointCount, (int)_fanDefaultKnobMode + ((int)_fanNameType << 8));
+                int count = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.GetFanCurvePointCount, (int)_fanDefaultKnobMode + ((int)_fanNameType << 8));
                 List<Point> points = new List<Point>();
                 for (int index = 0; index < count; index++)
                 {
-                    int tValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_GetCurvePoint, (int)_fanDefaultKnobMode + ((int)_fanNameType << 8), index);
+                    int tValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.GetFanCurvePoint, (int)_fanDefaultKnobMode + ((int)_fanNameType << 8), index);
                     if (tValue != 0)
                     {
                         // The low byte is the temperature (X) and the next byte is the duty (Y),
@@ -988,30 +988,30 @@ namespace OCFanKnobUserControlLibrary
                     }
                 }
                 Point? criticalPoint = null;
-                int criticalTemp = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_GetCriticalTemperatureInformation, (int)_fanDefaultKnobMode + ((int)_fanNameType << 8));
+                int criticalTemp = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.GetFanCriticalPoint, (int)_fanDefaultKnobMode + ((int)_fanNameType << 8));
                 if (criticalTemp > 0)
                 {
                     criticalPoint = new Point(criticalTemp & 0xFF, (criticalTemp >> 8) & 0xFF);
                 }
                 // The points come from the default mode, but dragging is allowed only if the
                 // current mode is Custom.
-                updateFanCurveGridAndDragThumbs(points, _fanKnobMode == FanKnobMode.FanCustomMode, criticalPoint);
+                updateFanCurveGridAndDragThumbs(points, _fanKnobMode == FanKnobMode.Custom, criticalPoint);
                 //when quit user control page, the save process is not done since click event not triggered
                 for (int index = 0; index < count; index++)
                 {
                     // updateFanCurveGridAndDragThumbs may have rearranged points in place, and the
                     // list is written back in that order.
                     int sendValue = (int)points[index].X + ((int)points[index].Y << 8);
-                    SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_SetCurvePoint, sendValue, index);
+                    SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.SetFanCurvePoint, sendValue, index);
                 }
                 if (criticalTemp > 0)
                 {
-                    SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_SetCriticalTemperatureInformation, criticalTemp);
+                    SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.SetFanCriticalPoint, criticalTemp);
                 }
                 if (points.Count > 0)
                 {
                     // The -1 is sent only when at least one point was loaded.
-                    SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_SetCurvePoint, -1);
+                    SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.SetFanCurvePoint, -1);
                 }
             };
         }
@@ -1033,63 +1033,63 @@ namespace OCFanKnobUserControlLibrary
         private void updateFanControl(FanKnobMode knobMode, FanNameType nameType)
         {
             // The preset radio button follows the _fanKnobMode field, not the knobMode argument.
-            if(_fanKnobMode == FanKnobMode.FanNoiseProtectMode)
+            if(_fanKnobMode == FanKnobMode.Overclocking)
             {
                 OverclockingModeButton.IsChecked = true;
             }
-            if (_fanKnobMode == FanKnobMode.FanGamingMode)
+            if (_fanKnobMode == FanKnobMode.Gaming)
             {
                 GamingModeButton.IsChecked = true;
             }
-            if (_fanKnobMode == FanKnobMode.FanAutoMode)
+            if (_fanKnobMode == FanKnobMode.Silent)
             {
                 SilentModeButton.IsChecked = true;
             }
-            if (_fanKnobMode == FanKnobMode.FanCustomMode)
+            if (_fanKnobMode == FanKnobMode.Custom)
             {
                 CustomModeButton.IsChecked = true;
             }
 
             _fanNameType = nameType;
             // Tells the controller which fan the following curve commands and telemetry refer to.
-            SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_SetIsAdjustingCpuFan, (int)nameType);
+            SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.SetFanNameType, (int)nameType);
 
             FanKnobMode validateMode = knobMode;
-            int count = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_GetCurvePointCount, (int)validateMode + ((int)nameType << 8));
+            int count = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.GetFanCurvePointCount, (int)validateMode + ((int)nameType << 8));
             // A mode with no points falls back to the Gaming curve, except Auto mode, which keeps
             // zero points and shows an empty curve.
             if (count == 0) //knobMode does not exist in config file
             {
-                if (_fanKnobMode != FanKnobMode.FanAutoMode)
+                if (_fanKnobMode != FanKnobMode.Silent)
                 {
-                    validateMode = FanKnobMode.FanGamingMode;
-                    count = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_GetCurvePointCount, (int)validateMode + ((int)nameType << 8));
+                    validateMode = FanKnobMode.Gaming;
+                    count = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.GetFanCurvePointCount, (int)validateMode + ((int)nameType << 8));
                 }
             }
             //load control points at first
             List<Point> points = new List<Point>();
             for (int index = 0; index < count; index++)
             {
-                int tValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_GetCurvePoint, (int)validateMode + ((int)nameType << 8), index);
+                int tValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.GetFanCurvePoint, (int)validateMode + ((int)nameType << 8), index);
                 if (tValue != 0)
                 {
                     points.Add(new Point(tValue & 0xFF, (tValue >> 8) & 0xFF));
                 }
             }
             Point? criticalPoint = null;
-            int criticalTemp = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_GetCriticalTemperatureInformation, (int)validateMode + ((int)_fanNameType << 8));
+            int criticalTemp = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.GetFanCriticalPoint, (int)validateMode + ((int)_fanNameType << 8));
             if (criticalTemp > 0)
             {
                 criticalPoint = new Point(criticalTemp & 0xFF, (criticalTemp >> 8) & 0xFF);
             }
             // The curve is draggable only in Custom mode, even when it was loaded from the Gaming
             // fallback.
-            updateFanCurveGridAndDragThumbs(points, knobMode == FanKnobMode.FanCustomMode, criticalPoint);
+            updateFanCurveGridAndDragThumbs(points, knobMode == FanKnobMode.Custom, criticalPoint);
 
 
             //init fan status
             FanStatusGrid.Children.Clear();
-            FanResetDefaultButton.Visibility = (knobMode == FanKnobMode.FanCustomMode && (_fanIsCpuFanSupported || _fanIsSystemFanSupported)) ? Visibility.Visible : Visibility.Hidden;
+            FanResetDefaultButton.Visibility = (knobMode == FanKnobMode.Custom && (_fanIsCpuFanSupported || _fanIsSystemFanSupported)) ? Visibility.Visible : Visibility.Hidden;
         }
 
         /// <summary>
@@ -1268,12 +1268,12 @@ namespace OCFanKnobUserControlLibrary
                 Point dragEndPoint = dragBeginCenter + dragOffset;
                 //fit points for 0 <= x <= 100
                 dragEndPoint.X = Math.Min(Math.Max(dragEndPoint.X, 1), 99);
-                if (_fanNameType == FanNameType.CpuFan)
+                if (_fanNameType == FanNameType.Cpu)
                 {
                     // Y never goes below the selected fan's reserved duty.
                     dragEndPoint.Y = Math.Min(Math.Max(dragEndPoint.Y, _lowestCpuFanDuty), 100);
                 }
-                else if (_fanNameType == FanNameType.SystemFan)
+                else if (_fanNameType == FanNameType.System)
                 {
                     dragEndPoint.Y = Math.Min(Math.Max(dragEndPoint.Y, _lowestSystemFanDuty), 100);
                 }
@@ -1350,25 +1350,25 @@ namespace OCFanKnobUserControlLibrary
                 {
                     // The number of writes comes from the controller's point count for Custom
                     // mode, not from the number of thumbs.
-                    int count = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_GetCurvePointCount, (int)FanKnobMode.FanCustomMode + ((int)_fanNameType << 8));
+                    int count = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.GetFanCurvePointCount, (int)FanKnobMode.Custom + ((int)_fanNameType << 8));
                     int index = 0;
                     while (index < count)
                     {
                         // X goes in the low byte and Y in the next byte, so (40, 60) is 40 + 60 *
                         // 256 = 15400.
                         int sendValue = (int)points[index].X + ((int)points[index].Y << 8);
-                        SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_SetCurvePoint, sendValue, index);
+                        SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.SetFanCurvePoint, sendValue, index);
                         index++;
                     }
                 }
                 if (criticalPoint != null)
                 {
                     int sendValue = (int)criticalPoint.Value.X + ((int)criticalPoint.Value.Y << 8);
-                    SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_SetCriticalTemperatureInformation, sendValue);
+                    SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.SetFanCriticalPoint, sendValue);
                 }
                 if (points.Count > 0)
                 {
-                    SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_SetCurvePoint, -1);
+                    SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.SetFanCurvePoint, -1);
                 }
                 e.Handled = true;
             }
@@ -1377,7 +1377,7 @@ namespace OCFanKnobUserControlLibrary
         private void updateFanStatusValue()
         {
             //spin thumb status to mean mouse current mouse position correspond to (like high voltage meter)
-            int tWord = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_FAN_MSG, OCFanKnobCommand.Fan_GetTelemetryInformation, (int)_fanNameType);
+            int tWord = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.GetFanStatus, (int)_fanNameType);
             int temperature = tWord & 0xFF;
             int duty = (tWord >> 8) & 0xFF;
             int rpm = tWord >> 16;
@@ -1446,8 +1446,8 @@ namespace OCFanKnobUserControlLibrary
         private void initializeGpuControl()
         {
             //const
-            _gpuKnobMode = (GpuKnobMode)SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_GPU_MSG, OCFanKnobCommand.Gpu_GetKnobMode, 0);
-            _gpuMonitorCount = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_GPU_MSG, OCFanKnobCommand.Gpu_GetMonitorCount, 0);                      
+            _gpuKnobMode = (GpuKnobMode)SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.GpuKnob, OCFanKnobCommand.GetGpuKnobMode, 0);
+            _gpuMonitorCount = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.GpuKnob, OCFanKnobCommand.GetGpuMonitorCount, 0);                      
             // With no GPU monitor, the GPU column is hidden and the other two columns are widened
             // to 425. No GPU handlers, status items or updateGpuControl call are set up.
             if (_gpuMonitorCount == 0)
@@ -1457,9 +1457,9 @@ namespace OCFanKnobUserControlLibrary
                 FanGrid.Width = 425;
                 return;
             }
-            _gpuIsSupported = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_GPU_MSG, OCFanKnobCommand.Gpu_IsSupported, 0) == 1;
-            _gpuIsClockAdjustable = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_GPU_MSG, OCFanKnobCommand.Gpu_IsClockAdjustable, 0) == 1;
-            _gpuIsFanAdjustable = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_GPU_MSG, OCFanKnobCommand.Gpu_IsFanAdjustable, 0) == 1;
+            _gpuIsSupported = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.GpuKnob, OCFanKnobCommand.GetGpuIsSupported, 0) == 1;
+            _gpuIsClockAdjustable = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.GpuKnob, OCFanKnobCommand.GetGpuIsClockAdjustable, 0) == 1;
+            _gpuIsFanAdjustable = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.GpuKnob, OCFanKnobCommand.GetGpuIsFanAdjustable, 0) == 1;
             //default setting
             if(_gpuIsClockAdjustable)
             {
@@ -1469,9 +1469,9 @@ namespace OCFanKnobUserControlLibrary
                 GpuCustomOCButton.Checked += (sender, e) => {
                     // The setting is sent only in Custom mode, so moving the slider in other modes
                     // changes only the UI.
-                    if (_gpuKnobMode == GpuKnobMode.GpuCustomMode)
+                    if (_gpuKnobMode == GpuKnobMode.Custom)
                     {
-                        SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_GPU_MSG, OCFanKnobCommand.Gpu_SetCustomSettingMode, 1);
+                        SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.GpuKnob, OCFanKnobCommand.SetGpuCustomSettingMode, 1);
                     }
                     // The buttons and the slider update each other. Comparing with the current
                     // value first ends that loop after one round.
@@ -1481,9 +1481,9 @@ namespace OCFanKnobUserControlLibrary
                     }
                 };
                 GpuCustomGamingButton.Checked += (sender, e) => {
-                    if (_gpuKnobMode == GpuKnobMode.GpuCustomMode)
+                    if (_gpuKnobMode == GpuKnobMode.Custom)
                     {
-                        SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_GPU_MSG, OCFanKnobCommand.Gpu_SetCustomSettingMode, 0);
+                        SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.GpuKnob, OCFanKnobCommand.SetGpuCustomSettingMode, 0);
                     }
                     if (GpuCustomModeVerticalSlider.Value != 1)
                     {
@@ -1491,9 +1491,9 @@ namespace OCFanKnobUserControlLibrary
                     }
                 };
                 GpuCustomSilentButton.Checked += (sender, e) => {
-                    if (_gpuKnobMode == GpuKnobMode.GpuCustomMode)
+                    if (_gpuKnobMode == GpuKnobMode.Custom)
                     {
-                        SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_GPU_MSG, OCFanKnobCommand.Gpu_SetCustomSettingMode, 2);
+                        SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.GpuKnob, OCFanKnobCommand.SetGpuCustomSettingMode, 2);
                     }
                     if (GpuCustomModeVerticalSlider.Value != 0)
                     {
@@ -1558,7 +1558,7 @@ namespace OCFanKnobUserControlLibrary
         private void updateGpuControl(GpuKnobMode knobMode)
         {
             //show gpu custom control
-            if (_gpuIsClockAdjustable && knobMode == GpuKnobMode.GpuCustomMode)
+            if (_gpuIsClockAdjustable && knobMode == GpuKnobMode.Custom)
             {
                 GpuCustomModeButtonPanel.Visibility = Visibility.Visible;
                 // In Custom mode only utilization shows next to the mode buttons. Otherwise all
@@ -1577,14 +1577,14 @@ namespace OCFanKnobUserControlLibrary
 
             if (_gpuIsClockAdjustable)
             {
-                if (knobMode == GpuKnobMode.GpuCustomMode)
+                if (knobMode == GpuKnobMode.Custom)
                 {
                     GpuCustomOCButton.IsEnabled = true;
                     GpuCustomGamingButton.IsEnabled = true;
                     GpuCustomSilentButton.IsEnabled = true;
                     GpuCustomModeVerticalSlider.IsEnabled = true;
 
-                    int tmpValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_GPU_MSG, OCFanKnobCommand.Gpu_GetCustomSettingMode, 0);
+                    int tmpValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.GpuKnob, OCFanKnobCommand.GetGpuCustomSettingMode, 0);
                     // Setting IsChecked raises the Checked handlers above, which in Custom mode
                     // send the same setting back to the controller. Any value other than 0, 1 or 2
                     // leaves the selection unchanged.
@@ -1616,24 +1616,24 @@ namespace OCFanKnobUserControlLibrary
 
         private void updateGpuStatusValue()
         {
-            int tmpValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_GPU_MSG, OCFanKnobCommand.Gpu_GetCurrentClock, 0);
+            int tmpValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.GpuKnob, OCFanKnobCommand.GetGpuCurrentFrequency, 0);
             // The low 16 bits are the core clock and the high 16 bits the memory clock, so
             // 0x0FA005DC means core 1500 and memory 4000.
             statusViewItemList.SetItemStatusValue("gpu_cur_core_freq", (tmpValue & 0xFFFF));
             statusViewItemList.SetItemStatusValue("gpu_cur_mem_freq", ((tmpValue >> 16) & 0xFFFF));
-            tmpValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_GPU_MSG, OCFanKnobCommand.Gpu_GetBaseClock, 0);
+            tmpValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.GpuKnob, OCFanKnobCommand.GetGpuBaseFrequency, 0);
             statusViewItemList.SetItemStatusValue("gpu_base_core_freq", (tmpValue & 0xFFFF));
             statusViewItemList.SetItemStatusValue("gpu_base_mem_freq", ((tmpValue >> 16) & 0xFFFF));
-            tmpValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_GPU_MSG, OCFanKnobCommand.Gpu_GetBoostClock, 0);
+            tmpValue = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.GpuKnob, OCFanKnobCommand.GetGpuBoostFrequency, 0);
             statusViewItemList.SetItemStatusValue("gpu_boost_core_freq", (tmpValue & 0xFFFF));
             statusViewItemList.SetItemStatusValue("gpu_boost_mem_freq", ((tmpValue >> 16) & 0xFFFF));
-            int pState = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_GPU_MSG, OCFanKnobCommand.Gpu_GetPState, 0);
+            int pState = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.GpuKnob, OCFanKnobCommand.GetGpuPState, 0);
             statusViewItemList.SetItemStatusValue("gpu_pstate", pState);
-            int utilization = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_GPU_MSG, OCFanKnobCommand.Gpu_GetUtilization, 0);
+            int utilization = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.GpuKnob, OCFanKnobCommand.GetGpuUtilization, 0);
             // The low byte is GPU utilization and the next byte is frame buffer utilization.
             statusViewItemList.SetItemStatusValue("gpu_util", utilization & 0xFF);
             statusViewItemList.SetItemStatusValue("gpu_frame_util", (utilization >> 8) & 0xFF);
-            int gpuFanStatus = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.OCFAN_GPU_MSG, OCFanKnobCommand.Gpu_GetTempFanStatus, 0);
+            int gpuFanStatus = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.GpuKnob, OCFanKnobCommand.GetGpuFanStatus, 0);
             statusViewItemList.SetItemStatusValue("gpu_temp", gpuFanStatus & 0xFF);
             statusViewItemList.SetItemStatusValue("gpu_fan_duty", (gpuFanStatus >> 8) & 0xFF);
             // The fan rpm comes from the high 16 bits of the same word that holds temperature and
