@@ -45,7 +45,35 @@ namespace LEDBarLibrary
             AudioMovie = 22,
             Flashing = 23,
             DoubleFlashing =24,
-            UserDefine =25
+            UserDefine =25,
+            Stack = 26,
+            Wave = 27,
+            Rotation = 28,
+            LINER_COLOR = 29,
+            BREAK_WAVE = 30,
+            On = 31,
+            ColorStream = 32,
+            C2 = 33,
+            C1 = 34,
+            BI_colorBreath = 35,
+            WipeOn = 36,
+            TripleFixColor = 37,
+            TopStripRightCyclic = 38,
+            TopStripLeftCyclic = 39,
+            TopButtomReverse = 40,
+            SingleColor = 41,
+            SevenFixColor = 42,
+            Rotating = 43,
+            RingingBlood = 44,
+            Planet = 45,
+            LandscapeLight = 46,
+            LampLight = 47,
+            HeartbeatDesign = 48,
+            Glint = 49,
+            EverColorful = 50,
+            CycleEverColorful = 51,
+            Customize = 52,
+            ColorBreath = 53,
         }
 
         /// <summary>
@@ -73,7 +101,87 @@ namespace LEDBarLibrary
             AudioMovie = 16,
             Flashing = 17,
             DoubleFlashing = 18,
-            UserDefine = 19
+            UserDefine = 19,
+            Rainbow = 20,
+            Meteor = 21,
+            Static = 22,
+            User = 23,
+            Marquee = 24,
+            Lightning = 25,
+            Stack = 26,
+            Quick = 27,
+            Breathing = 28,
+            Wave = 29,
+            Lighting = 30,
+            Rotation = 31,
+            REMOTE_CONTROL = 32,
+            RAINBOW = 33,
+            Off = 34,
+            OFF = 35,
+            LINER_COLOR = 36,
+            LIGHTING = 37,
+            GRADIENT = 38,
+            FLASH = 39,
+            DOUBLE_FLASH = 40,
+            COLOR = 41,
+            BREATHING = 42,
+            BREAK_WAVE = 43,
+            Audiorap = 44,
+            Audiopop = 45,
+            Audioplay = 46,
+            Audiomovie = 47,
+            Audiojazz = 48,
+            AUDIO = 49,
+            On = 50,
+            ColorStream = 51,
+            C2 = 52,
+            C1 = 53,
+            BI_colorBreath = 54,
+            WipeOn = 55,
+            UserProfiles = 56,
+            UserPorfile = 57,
+            TripleFixColor = 58,
+            TopStripRightCyclic = 59,
+            TopStripLeftCyclic = 60,
+            TopButtomReverse = 61,
+            SingleColor = 62,
+            SevenFixColor = 63,
+            SavedLEDs = 64,
+            Rotating = 65,
+            RingingBlood = 66,
+            Planet = 67,
+            Music = 68,
+            LandscapeLight = 69,
+            LampLight = 70,
+            HeartbeatDesign = 71,
+            Gradient = 72,
+            Glint = 73,
+            EverColorful = 74,
+            CycleEverColorful = 75,
+            Customize = 76,
+            ColorBreath = 77,
+        }
+
+        /// <summary>
+        /// The commands 007 sends for the LED bar's switches: the same numbers as their CmdType.
+        /// </summary>
+        public enum Command
+        {
+            S3_On = CmdType.S3ModeEnable,
+            S3_Off = CmdType.S3ModeDisable,
+            Off = CmdType.LEDBarTurnOff,
+            RemoteOn = CmdType.LEDRemoteOn,
+            RemoteOff = CmdType.LEDRemoteOff,
+        }
+
+        /// <summary>
+        /// The static-colour choices of the Elmerex panel, sent as their CmdType.
+        /// </summary>
+        public enum StaticMode
+        {
+            Off = CmdType.LEDBarTurnOff,
+            Static = CmdType.Color,
+            User = CmdType.UserDefine,
         }
 
         /// <summary>
@@ -142,6 +250,9 @@ namespace LEDBarLibrary
                 case CmdType.UserDefine:
                     mode = Mode.UserDefine;
                     break;
+                default:
+                    Enum.TryParse(cmd.ToString(), out mode);
+                    break;
             }
             return mode;
         }
@@ -156,15 +267,24 @@ namespace LEDBarLibrary
             switch (mode)
             {
                 case Mode.Audio:
+                case Mode.AUDIO:
+                case Mode.Music:
                     cmd= CmdType.Audio;
                     break;
                 case Mode.Breath:
+                case Mode.Breathing:
+                case Mode.BREATHING:
                     cmd = CmdType.Breath;
                     break;
                 case Mode.Color:
+                case Mode.Static:
+                case Mode.Quick:
+                case Mode.COLOR:
                     cmd = CmdType.Color;
                     break;
                 case Mode.GradientColor:
+                case Mode.Gradient:
+                case Mode.GRADIENT:
                     cmd = CmdType.GradientColor;
                     break;
                 case Mode.CPUTemp:
@@ -174,43 +294,71 @@ namespace LEDBarLibrary
                     cmd =CmdType.Random;
                     break;
                 case Mode.Ranbow:
+                case Mode.Rainbow:
+                case Mode.RAINBOW:
                     cmd =CmdType.Ranbow;
                     break;
                 case Mode.RGB_Meteor_shower:
+                case Mode.Meteor:
                     cmd =CmdType.RGB_Meteor_shower;
                     break;
                 case Mode.RGB_lightning:
+                case Mode.Lightning:
+                case Mode.Lighting:
+                case Mode.LIGHTING:
                     cmd =CmdType.RGB_lightning;
                     break;
                 case Mode.RGB_Marquee:
+                case Mode.Marquee:
                     cmd =CmdType.RGB_Marquee;
                     break;
                 case Mode.WaterDrop:
                     cmd =CmdType.WaterDrop;
                     break;
                 case Mode.AudioPop:
+                case Mode.Audiopop:
                     cmd = CmdType.AudioPop;
                     break;
                 case Mode.AudioRap:
+                case Mode.Audiorap:
                     cmd = CmdType.AudioRap;
                     break;
                 case Mode.AudioJazz:
+                case Mode.Audiojazz:
                     cmd = CmdType.AudioJazz;
                     break;
                 case Mode.AudioPlay:
+                case Mode.Audioplay:
                     cmd = CmdType.AudioPlay;
                     break;
                 case Mode.AudioMovie:
+                case Mode.Audiomovie:
                     cmd = CmdType.AudioMovie;
                     break;
                 case Mode.Flashing:
+                case Mode.FLASH:
                     cmd = CmdType.Flashing;
                     break;
                 case Mode.DoubleFlashing:
+                case Mode.DOUBLE_FLASH:
                     cmd = CmdType.DoubleFlashing;
                     break;
                 case Mode.UserDefine:
+                case Mode.User:
+                case Mode.UserPorfile:
+                case Mode.UserProfiles:
+                case Mode.SavedLEDs:
                     cmd = CmdType.UserDefine;
+                    break;
+                case Mode.Off:
+                case Mode.OFF:
+                    cmd = CmdType.LEDBarTurnOff;
+                    break;
+                case Mode.REMOTE_CONTROL:
+                    cmd = CmdType.LEDRemoteOn;
+                    break;
+                default:
+                    Enum.TryParse(mode.ToString(), out cmd);
                     break;
             }
             return cmd;

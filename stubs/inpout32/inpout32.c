@@ -4,8 +4,9 @@
  * loads for [DllImport("inpout32.dll")]. There is no port I/O here: the library keeps a 64 KiB port
  * space of its own (one per process) and plays the devices that the suite's code talks to:
  *   - SMBus host controllers at 0xF000 and 0xF040 (status +0, start +2, command/offset +3,
- *     slave address +4, data0/count +5, data1 +6, block data +7, block mode +13), with one slave
- *     device, the LED controller at address 0x52, holding 256 byte registers and a block per command.
+ *     slave address +4, data0/count +5, data1 +6, block data +7, block mode +13), with two slave
+ *     devices, the LED controllers at addresses 0x52 and 0x5C (Fintek), each holding 256 byte
+ *     registers and a block per command.
  *     Bit 0 of the slave address selects a read, as on the bus; a slave that is not there sets the
  *     device-error bit 2 of the status port.
  *   - the embedded controller behind its page/index/data ports 0xA00/0xA01/0xA02 (256 pages of 256
@@ -107,7 +108,7 @@ static void fan_write(int page, int index, int data)
         ec[BUTTON_PAGE][0x20] ^= 1;
     ec[page][index] = (unsigned char)data;
 }
-static struct slave slaves[] = { { 0x52 } };
+static struct slave slaves[] = { { 0x52 }, { 0x5C } };
 static struct host hosts[] = { { 0xF000 }, { 0xF040 } };
 
 static struct slave *find_slave(int address)
