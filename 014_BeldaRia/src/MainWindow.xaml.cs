@@ -101,6 +101,8 @@ namespace BeldaRia
         private string getRegisterBoardProduct = "ms-11";
         private WebClient client_Post;
         private WebClient client_Get;
+        // The registration server; the environment variable BELDARIA_REGISTRATION_SERVER points it elsewhere.
+        private static readonly string RegistrationServer = Environment.GetEnvironmentVariable("BELDARIA_REGISTRATION_SERVER") ?? "https://signup.vendor.example";
 
         //     查詢 Client 是否有連網路，INTERNET_CONNECTION_LAN什麼都沒接
         [DllImport("wininet.dll")]
@@ -232,6 +234,13 @@ namespace BeldaRia
             {
             }
             Application.Current.Properties["barCode"] = barCode;
+            createReg();
+            // The server check: the two timers take turns, the check first.
+            timer.Interval = TimeSpan.FromMinutes(1);
+            timer.Tick += dispatcherTimer_Tick;
+            timer_send_barcode.Interval = TimeSpan.FromMinutes(1);
+            timer_send_barcode.Tick += timer_send_barcode_Tick;
+            timer.Start();
 
             // The unRegisterUI flag, set by the skip button, starts the window hidden.
             // readHiddenReg also sets the subkey field, which readReg, setReg and checkReg depend
@@ -379,7 +388,7 @@ namespace BeldaRia
                     // UploadValuesAsync returns immediately. The server's reply is handled in
                     // client_UploadValuesCompleted, which may clear isCommunicateWithServer before
                     // the next tick.
-                    if (isCommunicateWithServer) client_Post.UploadValuesAsync(new Uri("https://signup.vendor.example/ap_register/nb_check/"), postValues);
+                    if (isCommunicateWithServer) client_Post.UploadValuesAsync(new Uri(RegistrationServer + "/ap_register/nb_check/"), postValues);
                 }
                 catch (WebException ex) { }
                 catch (Exception ex) { }
@@ -519,7 +528,7 @@ namespace BeldaRia
                 // The serial and date are concatenated into the path and query without URL
                 // encoding. Characters such as '/', '?' or spaces in the serial change the request
                 // URL.
-                client_Get.DownloadStringAsync(new Uri("https://signup.vendor.example/ap_register/nb/" + barCode + "?b=" + firstBootTime));
+                client_Get.DownloadStringAsync(new Uri(RegistrationServer + "/ap_register/nb/" + barCode + "?b=" + firstBootTime));
             }
             catch (WebException ex)
             {
@@ -848,7 +857,7 @@ namespace BeldaRia
 
             // ContextIdle runs after the first render pass has finished, so WindowRenderCompleted
             // sees the laid-out window.
-            this.Dispatcher.BeginInvoke((Action)(() =>
+            this.Dispatcher.BeginInvoke((System.Action)(() =>
             {
                 WindowRenderCompleted();
             }), System.Windows.Threading.DispatcherPriority.ContextIdle, null);
@@ -1093,11 +1102,11 @@ namespace BeldaRia
                 s=encodeDateString(s);
                 if (bootTime != " ")
                 {
-                    myLink.StartInfo.FileName = "https://signup.vendor.example/ap_register/aio/" + barCode + "?b=" + bootTime;
+                    myLink.StartInfo.FileName = RegistrationServer + "/ap_register/aio/" + barCode + "?b=" + bootTime;
                 }
                 else
                 {
-                    myLink.StartInfo.FileName = "https://signup.vendor.example/ap_register/aio/" + barCode + "?b=" + s;
+                    myLink.StartInfo.FileName = RegistrationServer + "/ap_register/aio/" + barCode + "?b=" + s;
                 }
                 try
                 {
