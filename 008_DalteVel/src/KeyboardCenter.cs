@@ -85,6 +85,10 @@ namespace DalteVel
                             Send_Login_Keys(x);
                             result = true;
                             break;
+                        case "Smart":
+                            Send_Smart_Keys(x);
+                            result = true;
+                            break;
                         default:
                             result = false;
                             break;

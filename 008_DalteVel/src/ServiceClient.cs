@@ -1,7 +1,7 @@
 using System;
 using System.ServiceProcess;
 
-namespace DalteVel
+namespace DalteVel.Service
 {
     /// <summary>
     /// Wraps a ServiceController for one installed service and sends it custom control codes.

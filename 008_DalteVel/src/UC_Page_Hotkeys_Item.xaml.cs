@@ -12,8 +12,6 @@ using System.Windows.Threading;
 
 using System.Runtime.InteropServices;
 
-using D2K;
-
 namespace DalteVel
 {
     /// <summary>
