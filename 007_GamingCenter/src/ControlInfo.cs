@@ -28,6 +28,7 @@ namespace GamingCenter
     public enum ControlType
     {
       None = 0,
+      EMPTY = None,
       WMIHookFn = 1,
       Utility = 2,
       InternetSharing = 3,

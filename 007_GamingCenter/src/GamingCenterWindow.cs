@@ -1,7 +1,6 @@
 using GamingCenter.AudioEffect;
 using GamingCenter.CtrlIntroduction.Control;
 using GamingCenter.CtrlLEDBar.Control;
-using GamingCenter.CtrlNTFan.Control;
 using GamingCenter.MultiLanguage;
 using LEDBarLibrary;
 using Microsoft.Win32;
@@ -392,7 +391,7 @@ namespace GamingCenter
                 // Setting Source loads the file at once, so a missing dictionary for this language
                 // throws and is swallowed below.
                 XamlResource.Source =
-                    new Uri(languagePackPath + "RD_GamingControlCenter_" + LanguageResource.LanguageName + ".xaml", UriKind.Relative);
+                    new Uri(languagePackPath + "RD_GamingControlCenter_" + LanguageProvider.LanguageName + ".xaml", UriKind.Relative);
 
                 if (XamlResource.Source != null)
                 {

@@ -1,5 +1,4 @@
 using GamingCenter.AudioEffect.APIs;
-using GamingCenter.SmartKey;
 
 namespace GamingCenter.AudioEffect
 {

@@ -665,7 +665,7 @@ namespace GamingCenter.CtrlDaulMonitor
 
         public void SetSWOCState(bool state)
         {
-            Utility.SetSWOCOnOff(state);
+            CtrlEZSWAP.Features.OverClocking.Utility.SetSWOCOnOff(state);
         }
         #endregion
 

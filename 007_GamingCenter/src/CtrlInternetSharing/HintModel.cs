@@ -50,7 +50,7 @@ namespace GamingCenter.CtrlInternetSharing
             else
                 HintInvalidPasswordVisiblity = Visibility.Collapsed;
 
-            if (!isSSIDError || !isPasswordError)
+            if (isSSIDError || isPasswordError)
                 ErrorImageVisibilty = Visibility.Visible;
             else
                 ErrorImageVisibilty = Visibility.Collapsed;

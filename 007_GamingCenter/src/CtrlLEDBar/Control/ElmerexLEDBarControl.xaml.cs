@@ -1,5 +1,4 @@
 using GamingCenter.Interface;
-using GamingCenter.ValueCost;
 using System;
 using System.Management;
 using System.Windows;

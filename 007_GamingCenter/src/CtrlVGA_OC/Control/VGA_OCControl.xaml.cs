@@ -1,4 +1,3 @@
-using GamingCenter.ChipControl.Intel_11;
 using GamingCenter.CtrlVGA_OC.Helper;
 using GamingCenter.Helper;
 using GamingCenter.Interface;

@@ -77,7 +77,7 @@ namespace GamingCenter.ScenaMax.Control
         /// </summary>
         public void UpdateUISetting()
         {
-            if (this.ScenaMngr.GetPreviewCustomSelectionRGB() == RGBSelection.RGB)
+            if (this.ScenaMngr.GetPreviewCustomSelectionRGB() == RGBSelection.ALL)
             {
                 this.buttonRGB_Click(this.buttonRGBAll, null);
                 this.CustomSettingPanel.Background = new ImageBrush(new BitmapImage(new Uri(TabBackground_1)));

@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using GamingCenter.Interface;
-using MediaPlayerWPF;
-using GamingCenter.Model;
 
 using MultiLanguage = GamingCenter.MultiLanguage;
 using LEDBarLibrary;
