@@ -653,9 +653,9 @@ namespace GamingCenter
         {
             //change layout for introductionUI visibility.
             UserControl IntroCtrl = sender as UserControl;
-            // Only Collapsed restores the list. IsVisibleChanged also fires when the whole window
-            // is hidden, but Visibility then stays Visible and nothing changes.
-            if (IntroCtrl.Visibility == Visibility.Collapsed)
+            // A closed intro (Hidden or Collapsed) restores the list. IsVisibleChanged also fires
+            // when the whole window is hidden, but Visibility then stays Visible and nothing changes.
+            if (IntroCtrl.Visibility != Visibility.Visible)
             {
                 this.ControlListPanel.IsEnabled = true;
                 this.ControlListPanel.Opacity = 1.0;
