@@ -236,6 +236,7 @@ namespace GamingCenter
             // attached earlier.
             this.hwndSrc = HwndSource.FromHwnd(new WindowInteropHelper(this).Handle);
             this.hwndSrc.AddHook(new HwndSourceHook(this.WndProc));
+            Helper.Win32API.WTSRegisterSessionNotification(this.hwndSrc.Handle, 0);
         }
 
         private void MainWindow_Closed(object sender, EventArgs e)

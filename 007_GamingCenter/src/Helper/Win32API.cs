@@ -37,6 +37,10 @@ namespace GamingCenter.Helper
 
         [DllImport("User32.dll", EntryPoint = "PostMessage")]
         public static extern int PostMessage(IntPtr hWnd, int Msg, int wParam, int lParam);
+
+        /// <summary>Asks for WM_WTSSESSION_CHANGE (0x02B1) on lock and unlock of this session (flags 0).</summary>
+        [DllImport("wtsapi32.dll")]
+        public static extern bool WTSRegisterSessionNotification(IntPtr hWnd, int dwFlags);
         #endregion
 
     }

@@ -58,6 +58,15 @@ namespace Suite.Tests.GamingCenter007
         }
 
         [Fact]
+        public void LauncherShortcutsAreSavedAndTheMissingOnesDropped()
+        {
+            Type setting = App.GetType("GamingCenter.Utility.UtilitySetting");
+            string exe = typeof(GPUInfo).Assembly.Location, gone = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".exe");
+            setting.GetMethod("Save").Invoke(null, new object[] { new System.Collections.Generic.List<string> { exe, gone } });
+            Assert.Equal(new[] { exe }, setting.GetMethod("Load").Invoke(null, null));
+        }
+
+        [Fact]
         public void GpuLoadIsReadFromTheGpuCoreSensor()
         {
             var gpu = new GPUInfo();
