@@ -40,10 +40,10 @@ namespace GamingCenter.MultiLanguage
         {
             english = Load("Language", DefaultLanguage);
             Application.Current.Resources.MergedDictionaries.Add(english);
-            language = Load("Language", CultureInfo.CurrentUICulture.Name);
-            if (language == null || CultureInfo.CurrentUICulture.Name == DefaultLanguage)
+            string name = CultureInfo.CurrentUICulture.Name;
+            if (name == DefaultLanguage || (language = Load("Language", name)) == null)
                 return;
-            LanguageName = CultureInfo.CurrentUICulture.Name;
+            LanguageName = name;
             Application.Current.Resources.MergedDictionaries.Add(language);
         }
 
