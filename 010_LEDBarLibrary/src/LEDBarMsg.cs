@@ -45,35 +45,7 @@ namespace LEDBarLibrary
             AudioMovie = 22,
             Flashing = 23,
             DoubleFlashing =24,
-            UserDefine =25,
-            Stack = 26,
-            Wave = 27,
-            Rotation = 28,
-            LINER_COLOR = 29,
-            BREAK_WAVE = 30,
-            On = 31,
-            ColorStream = 32,
-            C2 = 33,
-            C1 = 34,
-            BI_colorBreath = 35,
-            WipeOn = 36,
-            TripleFixColor = 37,
-            TopStripRightCyclic = 38,
-            TopStripLeftCyclic = 39,
-            TopButtomReverse = 40,
-            SingleColor = 41,
-            SevenFixColor = 42,
-            Rotating = 43,
-            RingingBlood = 44,
-            Planet = 45,
-            LandscapeLight = 46,
-            LampLight = 47,
-            HeartbeatDesign = 48,
-            Glint = 49,
-            EverColorful = 50,
-            CycleEverColorful = 51,
-            Customize = 52,
-            ColorBreath = 53,
+            UserDefine =25
         }
 
         /// <summary>
@@ -102,18 +74,18 @@ namespace LEDBarLibrary
             Flashing = 17,
             DoubleFlashing = 18,
             UserDefine = 19,
-            Rainbow = 20,
+            Rainbow = Ranbow,
             Meteor = 21,
-            Static = 22,
-            User = 23,
+            Static = Color,
+            User = UserDefine,
             Marquee = 24,
             Lightning = 25,
-            Stack = 26,
+            Stack = WaterDrop,
             Quick = 27,
             Breathing = 28,
-            Wave = 29,
+            Wave = RGB_Marquee,
             Lighting = 30,
-            Rotation = 31,
+            Rotation = GradientColor,
             REMOTE_CONTROL = 32,
             RAINBOW = 33,
             Off = 34,
@@ -250,9 +222,6 @@ namespace LEDBarLibrary
                 case CmdType.UserDefine:
                     mode = Mode.UserDefine;
                     break;
-                default:
-                    Enum.TryParse(cmd.ToString(), out mode);
-                    break;
             }
             return mode;
         }
@@ -277,7 +246,6 @@ namespace LEDBarLibrary
                     cmd = CmdType.Breath;
                     break;
                 case Mode.Color:
-                case Mode.Static:
                 case Mode.Quick:
                 case Mode.COLOR:
                     cmd = CmdType.Color;
@@ -294,7 +262,6 @@ namespace LEDBarLibrary
                     cmd =CmdType.Random;
                     break;
                 case Mode.Ranbow:
-                case Mode.Rainbow:
                 case Mode.RAINBOW:
                     cmd =CmdType.Ranbow;
                     break;
@@ -344,7 +311,6 @@ namespace LEDBarLibrary
                     cmd = CmdType.DoubleFlashing;
                     break;
                 case Mode.UserDefine:
-                case Mode.User:
                 case Mode.UserPorfile:
                 case Mode.UserProfiles:
                 case Mode.SavedLEDs:
@@ -356,9 +322,6 @@ namespace LEDBarLibrary
                     break;
                 case Mode.REMOTE_CONTROL:
                     cmd = CmdType.LEDRemoteOn;
-                    break;
-                default:
-                    Enum.TryParse(mode.ToString(), out cmd);
                     break;
             }
             return cmd;

@@ -11,15 +11,16 @@ namespace Suite.Tests.LEDBar
         [Fact]
         public void ModesAndCommandsConvertBothWays()
         {
+            // The panels store a static colour as 1 and a saved user profile as UserDefine.
+            Assert.Equal(LEDBarMsg.Mode.Static, (LEDBarMsg.Mode)1);
+            Assert.Equal(LEDBarMsg.Mode.User, LEDBarMsg.Mode.UserDefine);
+            Assert.Equal(LEDBarMsg.CmdType.RGB_Marquee, LEDBarMsg.Convert(LEDBarMsg.Mode.Wave));
+            Assert.Equal(LEDBarMsg.CmdType.WaterDrop, LEDBarMsg.Convert(LEDBarMsg.Mode.Stack));
             Assert.Equal(LEDBarMsg.CmdType.Breath, LEDBarMsg.Convert(LEDBarMsg.Mode.Breathing));
-            Assert.Equal(LEDBarMsg.CmdType.RGB_Marquee, LEDBarMsg.Convert(LEDBarMsg.Mode.Marquee));
             Assert.Equal(LEDBarMsg.CmdType.LEDBarTurnOff, LEDBarMsg.Convert(LEDBarMsg.Mode.OFF));
-            Assert.Equal(LEDBarMsg.CmdType.Stack, LEDBarMsg.Convert(LEDBarMsg.Mode.Stack));
-            Assert.Equal(LEDBarMsg.Mode.Stack, LEDBarMsg.Convert(LEDBarMsg.CmdType.Stack));
+            Assert.Equal(LEDBarMsg.CmdType.None, LEDBarMsg.Convert(LEDBarMsg.Mode.Glint));
             Assert.Equal(LEDBarMsg.Mode.RGB_Marquee, LEDBarMsg.Convert(LEDBarMsg.CmdType.RGB_Marquee));
             Assert.Equal(LEDBarMsg.Mode.None, LEDBarMsg.Convert(LEDBarMsg.CmdType.S3ModeEnable));
-            var modes = Enum.GetValues(typeof(LEDBarMsg.Mode)).Cast<int>().ToList();
-            Assert.Equal(modes.Count, modes.Distinct().Count());
         }
 
         [Fact]
