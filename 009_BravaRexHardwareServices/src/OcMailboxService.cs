@@ -316,8 +316,8 @@ namespace BravaRex.HardwareServices {
 			                       ((ulong) param2 << 48) | data;
 
 			try {
-				// The affinity is passed through to WriteRawMultiCoreMsr, with an AND mask of zero
-				// so only the OR value shapes the write.
+				// The affinity is passed through to WriteRawMultiCoreMsr, with an AND mask of all
+				// ones so only the OR value shapes the write.
 				mailboxResult = SubmitMailboxCommand(mailboxCommand, true, affinty);
 			}
 			catch (Exception e) {
@@ -381,7 +381,7 @@ namespace BravaRex.HardwareServices {
 						writeMsrResult = msrService.WriteRawMsr(OcMailBoxAddress, writeControl);
 					}
 					else {
-						writeMsrResult = msrService.WriteRawMultiCoreMsr(OcMailBoxAddress, affinity, 0,
+						writeMsrResult = msrService.WriteRawMultiCoreMsr(OcMailBoxAddress, affinity, ulong.MaxValue,
 							writeControl);
 					}
 

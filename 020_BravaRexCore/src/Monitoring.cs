@@ -9,7 +9,8 @@ namespace BravaRex.Core
 
     /// <summary>
     /// The hardware monitors, read from the processor's registers at each sample; powers and
-    /// utilisations are rates between two samples.
+    /// utilisations are rates between two samples. Core and cache frequencies are in GHz, as their
+    /// readers (011, 016) take them; the reference clock and memory in MHz.
     /// </summary>
     public class Monitoring : MarshalByRefObject, IMonitoring
     {
@@ -39,16 +40,16 @@ namespace BravaRex.Core
             Add(101, "Package Temperature", "°C", "0", () => tjMax - cpu.ReadField(0x1B1, 16, 7));
             Add(102, "Core TDP", "W", "0.00", () => corePower);
             Add(103, "Core Voltage", "V", "0.000", () => voltages.Max() / 8192m);
-            Add(104, "Max Core Frequency", "MHz", "0", () => ratios.Max() * referenceClock);
+            Add(104, "Max Core Frequency", "GHz", "0.000", () => ratios.Max() * referenceClock / 1000);
             Add(105, "Active Core Count", "", "0", () => utilization.Count(u => u > 0));
             Add(106, "Reference Clock Frequency", "MHz", "0.00", () => referenceClock);
-            Add(107, "Processor Cache Frequency", "MHz", "0", () => (cpu.ReadMailbox(MailboxCommand.ReadVoltageFrequency, MailboxDomain.Ring) & 0xFF) * referenceClock);
+            Add(107, "Processor Cache Frequency", "GHz", "0.000", () => (cpu.ReadMailbox(MailboxCommand.ReadVoltageFrequency, MailboxDomain.Ring) & 0xFF) * referenceClock / 1000);
             Add(108, "Memory Frequency", "MHz", "0", () => memoryFrequency);
             for (int core = 0; core < cpu.CoreCount; core++)
             {
                 int c = core;
                 uint id = (uint)(110 + 4 * core);
-                Add(id, "Core " + c + " Frequency", "MHz", "0", () => ratios[c] * referenceClock);
+                Add(id, "Core " + c + " Frequency", "GHz", "0.000", () => ratios[c] * referenceClock / 1000);
                 Add(id + 1, "Core " + c + " Voltage", "V", "0.000", () => voltages[c] / 8192m);
                 Add(id + 2, "Core " + c + " Temperature", "°C", "0", () => tjMax - temperatureReadings[c]);
                 Add(id + 3, "Core " + c + " Utilization", "%", "0", () => utilization[c]);

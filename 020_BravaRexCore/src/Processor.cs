@@ -50,7 +50,7 @@ namespace BravaRex.Core
 
         public void WriteFieldOnCore(int core, uint msr, int offset, int width, ulong value)
         {
-            Check(Msr.WriteRawMultiCoreMsr(msr, 1UL << core, ~(Mask(width) << offset), (value & Mask(width)) << offset), "MSR 0x" + msr.ToString("X"));
+            Check(Msr.WriteRawMultiCoreMsr(msr, 1UL << core, Mask(width) << offset, (value & Mask(width)) << offset), "MSR 0x" + msr.ToString("X"));
         }
 
         public uint ReadMailbox(MailboxCommand command, MailboxDomain domain) => Mailbox.ReadMailbox((byte)command, (byte)domain, 0);

@@ -20,7 +20,7 @@ namespace OCFanKnobLibrary
 
         public static bool IsInitialized { get; set; }
 
-        /// <summary>The model: one GPU, its clocks in kHz, temperature in °C, fan at duty per cent.</summary>
+        /// <summary>The model: one GPU, its clocks in kHz, temperature in °C, utilisations and fan at duty per cent.</summary>
         public static class Gpu
         {
             public const uint VendorId = 0x10DE, DeviceId = 0x1B80, SubVendorId = 0x1462, SubSystemId = 0x3362;
@@ -28,6 +28,7 @@ namespace OCFanKnobLibrary
             public const int BaseCoreKHz = 1607000, BoostCoreKHz = 1733000, MemoryKHz = 5005000;
             public static int CoreDeltaKHz, MemoryDeltaKHz;
             public static int Temperature = 55;
+            public static int Utilization = 30, FrameBufferUtilization = 20;
             public static bool ManualCooler;
             public static uint CoolerLevel = 40;
         }
@@ -78,8 +79,8 @@ namespace OCFanKnobLibrary
 
         public static int GetDynamicPstatesInfo(uint gpu, out int gpuUtilization, out int frameBufferUtilization)
         {
-            gpuUtilization = 30;
-            frameBufferUtilization = 20;
+            gpuUtilization = Gpu.Utilization;
+            frameBufferUtilization = Gpu.FrameBufferUtilization;
             return Check(gpu);
         }
 

@@ -1,7 +1,8 @@
 // Stand-in for the CPU tuning kernel driver (XTUComponent / iocbios2) and its ACPI monitor
 // functions, behind the IDriverWrapper that the 009 services call. A plain register model: the MSRs
 // of each core, CPUID leaves, the overclocking mailbox at MSR 0x150, the HPET registers and the
-// temperature, voltage and fan monitors.
+// temperature, voltage and fan monitors. A core runs at its requested ratio within the turbo ratio
+// limit of the active core count, and the energy counters grow with time at the model's power.
 namespace TuningDriver
 {
     using System;
@@ -34,6 +35,10 @@ namespace TuningDriver
 
         /// <summary>The share of its time each core works, in per cent.</summary>
         public readonly int[] Load = { 50, 25, 10, 0 };
+
+        /// <summary>The power the package and the cores draw, in watts.</summary>
+        public double PackageWatts = 45, CoreWatts = 30;
+        readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
         public readonly List<ulong> GraphicsNotifications = new List<ulong>();
         uint sampleCount;
 
@@ -47,14 +52,14 @@ namespace TuningDriver
                     [0x17] = 0,                     // platform id
                     [0xE7] = 0,                     // MPERF, counting while the core works
                     [0xCE] = 0x24UL << 8 | 1UL << 28 | 1UL << 29, // max non-turbo ratio 36, ratio and TDP limits programmable
-                    [0x198] = 0x24UL << 8 | 1100UL * 8192 / 1000 << 32, // current ratio 36 at 1.1 V
+                    [0x198] = 0x24UL << 8 | 1100UL * 8192 / 1000 << 32, // current ratio (see ReadMsr) at 1.1 V
                     [0x199] = 0x24UL << 8,          // requested ratio
                     [0x19C] = 0x884C0000,           // thermal status: 76 below TjMax, reading valid
                     [0x1A2] = 100UL << 16,          // TjMax 100 °C
                     [0x1B1] = 0x88460000,           // package thermal status: 70 below TjMax
                     [0x1AD] = 0x2D2D2F31,           // turbo ratios 49, 47, 45, 45 for 1-4 active cores
                     [0x606] = 0xA0E03,              // RAPL units: power 1/8 W, energy 1/16384 J, time 1/1024 s
-                    [0x610] = 95 * 8 | 1UL << 15 | 119UL * 8 << 32 | 1UL << 47, // PL1 95 W and PL2 119 W, enabled
+                    [0x610] = 95 * 8 | 1UL << 15 | 0x6EUL << 17 | 119UL * 8 << 32 | 1UL << 47, // PL1 95 W over 28 s and PL2 119 W, enabled
                     [0x611] = 0,                    // package energy counter
                     [0x639] = 0,                    // core energy counter
                     [OcMailboxMsr] = 0,
@@ -127,7 +132,7 @@ namespace TuningDriver
                         for (int core = 0; core < CoreCount; core++)
                         {
                             if ((multiWrite.Affinity >> core & 1) != 0)
-                                WriteMsr(core, multiWrite.Address, ReadMsr(core, multiWrite.Address) & multiWrite.AndMask | multiWrite.OrMask);
+                                WriteMsr(core, multiWrite.Address, ReadMsr(core, multiWrite.Address) & ~multiWrite.AndMask | multiWrite.OrMask & multiWrite.AndMask); // the AND mask marks the bits written
                         }
                         answer = BitConverter.GetBytes(0u);
                         break;
@@ -165,7 +170,13 @@ namespace TuningDriver
             if (!Msrs[core].TryGetValue(address, out ulong value))
                 throw new DriverAccessException("No MSR 0x" + address.ToString("X"), 0xC0000096); // privileged instruction
             if (address == 0x611 || address == 0x639)
-                Msrs[core][address] = value + 16384; // one joule a read
+                Msrs[core][address] = value = (ulong)(clock.Elapsed.TotalSeconds * (address == 0x611 ? PackageWatts : CoreWatts) * 16384) & uint.MaxValue;
+            if (address == 0x198)
+            {
+                int active = Math.Max(1, Array.FindAll(Load, load => load > 0).Length);
+                ulong limit = Msrs[0][0x1AD] >> 8 * (active - 1) & 0xFF, requested = Msrs[core][0x199] >> 8 & 0xFF;
+                Msrs[core][address] = value = value & ~0xFF00UL | Math.Min(limit, requested) << 8;
+            }
             if (address == 0x10)
                 Msrs[core][address] = value + 3600000;
             if (address == 0xE7)

@@ -63,7 +63,8 @@ namespace Suite.Tests.Xtu
                 Assert.True(tuning.SetTuningControlValue(powerMax, 100, out bool pending));
                 Assert.False(pending);
                 Assert.Equal(800UL, driver.Msrs[0][0x610] & 0x7FFF);
-                Assert.True(tuning.SetMultiTuningControlsValue(new System.Collections.Generic.Dictionary<uint, decimal> { [powerMax] = 90, [twoCores] = 48 }, out pending));
+                Assert.True(tuning.FindTuningControlId("Core 0", out uint core0));
+                Assert.True(tuning.SetMultiTuningControlsValue(new System.Collections.Generic.Dictionary<uint, decimal> { [powerMax] = 90, [twoCores] = 48, [core0] = 40 }, out pending));
                 Assert.Equal(720UL, driver.Msrs[0][0x610] & 0x7FFF);
                 Assert.Equal(48UL, driver.Msrs[0][0x1AD] >> 8 & 0xFF);
                 Assert.False(tuning.SetTuningControlValue(powerMax, 600, out pending));
@@ -72,8 +73,11 @@ namespace Suite.Tests.Xtu
                 var monitoring = new XtuMonitoring();
                 Assert.True(monitoring.IsInitialized);
                 Assert.True(monitoring.UpdateMonitorListValue());
+                System.Threading.Thread.Sleep(500);
+                Assert.True(monitoring.UpdateMonitorListValue());
                 var values = monitoring.GetMonitorList(false).ToDictionary(m => m.Name, m => m.Value);
-                Assert.Equal(3600m, values["Core 0 Frequency"]);
+                Assert.Equal((4m, 3.6m, 4.3m), (values["Core 0 Frequency"], values["Core 1 Frequency"], values["Processor Cache Frequency"]));
+                Assert.InRange(values["Package TDP"], 44m, 46m);
                 Assert.Equal(2666m, values["Memory Frequency"]);
                 Assert.Equal(24m, values["Core 2 Temperature"]);
                 Assert.Equal(50m, values["Core 0 Utilization"]);

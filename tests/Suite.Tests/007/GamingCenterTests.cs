@@ -69,10 +69,10 @@ namespace Suite.Tests.GamingCenter007
         [Fact]
         public void GpuLoadIsReadFromTheGpuCoreSensor()
         {
+            OCFanKnobLibrary.NvApiLib.Gpu.Utilization = 64;
             var gpu = new GPUInfo();
             gpu.Init();
-            OCFanKnobLibrary.NvApiLib.GetDynamicPstatesInfo(0, out int load, out _);
-            Assert.Equal(load, gpu.GetValue());
+            Assert.Equal(64, gpu.GetValue());
             gpu.Close();
         }
     }

@@ -23,7 +23,7 @@ namespace Suite.Tests.HardwareServices
 
             Assert.Equal(0u, msr.WriteRawMsr(0x199, 0x2800));
             Assert.Equal(0x2800UL, msr.ReadRawMsr(0x199));
-            Assert.Equal(0u, msr.WriteRawMultiCoreMsr(0x199, 0b1010, 0, 0x2A00));
+            Assert.Equal(0u, msr.WriteRawMultiCoreMsr(0x199, 0b1010, 0xFF00, 0x2A00));
             var read = msr.ReadRawMultiCoreMsr(StructSerializer.RawSerialize(new MsrMultiCoreRead { Address = 0x199, Affinity = 0xF }));
             Assert.Equal(new ulong[] { 0x2800, 0x2A00, 0x2400, 0x2A00 }, read.MsrData[0].Take(4));
 

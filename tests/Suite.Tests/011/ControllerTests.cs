@@ -109,7 +109,7 @@ namespace Suite.Tests.Controller
             Send(Gpu, OCFanKnobCommand.SetGpuMonitorEnabled, 1);
             for (int i = 0; i < 40 && (Send(Fan, OCFanKnobCommand.GetFanStatus) == 0 || Send(Gpu, OCFanKnobCommand.GetGpuCurrentFrequency) != (1633 | 5005 << 16)); i++)
                 Thread.Sleep(100);
-            Assert.Equal(3600000, Send(Cpu, OCFanKnobCommand.GetCpuMaxCoreFrequency));
+            Assert.Equal(4800, Send(Cpu, OCFanKnobCommand.GetCpuMaxCoreFrequency)); // GHz x 1000: the mode's three-core ratio 48
             Assert.Equal(45, Send(Fan, OCFanKnobCommand.GetFanStatus) & 0xFF);
             Assert.Equal(1633 | 5005 << 16, Send(Gpu, OCFanKnobCommand.GetGpuCurrentFrequency));
 

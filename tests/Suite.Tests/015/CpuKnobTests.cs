@@ -57,7 +57,7 @@ namespace Suite.Tests.FanKnob
             Assert.True(cpu.IsSupported && cpu.IsCoreRatioAdjustable);
             Assert.Equal(("Stand-in Processor @ 3.60GHz", 4, 80), (cpu.FullName, cpu.PhysicalCoreCount, cpu.MaxCoreRatio));
             Assert.Equal(80m, Control("Core 2")); // raised to the highest ratio at start
-            Assert.Equal(3600m, cpu.CpuMonitor.GetStatusValue("Core 0 Frequency"));
+            Assert.Equal(3.6m, cpu.CpuMonitor.GetStatusValue("Core 0 Frequency"));
 
             cpu.ApplyKnobMode(CpuKnobMode.Overclocking);
             Assert.Equal((120m, 150m, 50m, 47m), (Control("Turbo Boost Power Max"), Control("Turbo Boost Short Power Max"), Control("1 Active Core"), Control("4 Active Cores")));
