@@ -1,6 +1,14 @@
 using System;
+using System.Collections;
+using System.Collections.Concurrent;
 using System.IO;
+using System.IO.Pipes;
+using System.Linq;
 using System.Reflection;
+using System.Resources;
+using System.Text;
+using System.Threading;
+using GamingCenter.AudioEffect.APIs;
 using GamingCenter.CtrlEZSWAP.Features.GameList;
 using GamingCenter.CtrlSystemMonitor;
 using Xunit;
@@ -74,6 +82,82 @@ namespace Suite.Tests.GamingCenter007
             gpu.Init();
             Assert.Equal(64, gpu.GetValue());
             gpu.Close();
+        }
+
+        [Fact]
+        public void TheStartFindsItsWindowAndTheShippedVersionAsksTheUpdateServer()
+        {
+            // App.xaml's relative StartupUri "GamingCenterWindow.xaml" resolves at the resources' root.
+            using (var reader = new ResourceReader(App.GetManifestResourceStream("GamingCenter.g.resources")))
+                Assert.Contains("gamingcenterwindow.baml", reader.Cast<DictionaryEntry>().Select(entry => (string)entry.Key));
+
+            using (var server = new AutoUpdate.UpdateServer())
+            {
+                string root = Path.Combine(Path.GetTempPath(), "gc-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(root);
+                File.Copy(Path.Combine(Path.GetDirectoryName(App.Location), "Versions.xml"), Path.Combine(root, "Versions.xml"));
+                server.Files["Versions.xml"] = Encoding.UTF8.GetBytes("<Apps><App name=\"GamingCenter\" arch=\"x64\" version=\"9.0.0.0\"/></Apps>");
+                Environment.SetEnvironmentVariable("GAMINGCENTER_UPDATE_SERVER", server.Address.TrimEnd('/'));
+                var announced = new ManualResetEventSlim();
+                var update = new AutoUpdateLibrary.AutoUpdate(root) { OnAppDownloadAvailable = (s, e) => announced.Set() };
+                update.CheckDownloadAvailableAsync();
+                Assert.True(announced.Wait(10000));
+                Directory.Delete(root, true);
+            }
+        }
+
+        /// <summary>Runs what is posted to it when the test asks, on the test's thread.</summary>
+        sealed class QueueContext : SynchronizationContext
+        {
+            public readonly BlockingCollection<Action> Posted = new BlockingCollection<Action>();
+            public override void Post(SendOrPostCallback callback, object state) => Posted.Add(() => callback(state));
+        }
+
+        [Fact]
+        public void AudioProfileChangesArriveOnTheThreadThatMadeTheClient()
+        {
+            string profile = "Music";
+            Func<NamedPipeServerStream> listen = () => new NamedPipeServerStream("pelravelNahimicHelperPipe", PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
+            var next = listen();
+            var server = new Thread(() =>
+            {
+                while (true)
+                {
+                    // The next instance listens before this one closes, so no request finds the pipe gone.
+                    next.WaitForConnection();
+                    using (var pipe = next)
+                    {
+                        next = listen();
+                        var request = new byte[256];
+                        string method = Encoding.UTF8.GetString(request, 0, pipe.Read(request, 0, request.Length));
+                        string answer = method == "GetCurrentProfile" ? profile : method == "GetAllNahimicProfiles" ? "Music,Movie" : method == "GetIsSupport" ? "True" : "False";
+                        byte[] bytes = Encoding.UTF8.GetBytes(answer);
+                        pipe.Write(bytes, 0, bytes.Length);
+                    }
+                }
+            }) { IsBackground = true };
+            server.Start();
+
+            var context = new QueueContext();
+            SynchronizationContext.SetSynchronizationContext(context);
+            try
+            {
+                var client = new NahimicAPIs();
+                Assert.True(NahimicAPIs.isSupport);
+                int handledOn = 0;
+                object changed = null;
+                client.OnProfileChangedEvent += (s, e) => { changed = s; handledOn = Thread.CurrentThread.ManagedThreadId; };
+                profile = "Movie";
+                Assert.True(context.Posted.TryTake(out Action raise, 10000));
+                Assert.Null(changed);
+                raise();
+                Assert.Equal(("Movie", Thread.CurrentThread.ManagedThreadId), (changed, handledOn));
+                client.StopMonitoringNahimicNotifier();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(null);
+            }
         }
     }
 }

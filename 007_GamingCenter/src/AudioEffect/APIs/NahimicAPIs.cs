@@ -12,7 +12,7 @@ namespace GamingCenter.AudioEffect.APIs
     /// Client of NahimicController (012), which runs the audio-effect API: one request
     /// "Method[,arg]" a connection on its pipe, answered with the result as text. The server is
     /// started when it does not answer. It pushes nothing, so profile and effect changes are
-    /// polled and raised as events.
+    /// polled and raised as events on the thread that created this client.
     /// </summary>
     public class NahimicAPIs
     {
@@ -26,6 +26,7 @@ namespace GamingCenter.AudioEffect.APIs
         public event EventHandler OnGlobalFxChangedEvent;
 
         Timer monitor;
+        readonly SynchronizationContext creator = SynchronizationContext.Current;
         string currentProfile;
         string globalFx;
 
@@ -74,14 +75,22 @@ namespace GamingCenter.AudioEffect.APIs
             if (profile != null && profile != currentProfile)
             {
                 currentProfile = profile;
-                OnProfileChangedEvent?.Invoke(profile, EventArgs.Empty);
+                Raise(OnProfileChangedEvent, profile);
             }
             string fx = Request("GetGlobalFxState");
             if (fx != null && fx != globalFx)
             {
                 globalFx = fx;
-                OnGlobalFxChangedEvent?.Invoke(fx == bool.TrueString, EventArgs.Empty);
+                Raise(OnGlobalFxChangedEvent, fx == bool.TrueString);
             }
+        }
+
+        void Raise(EventHandler handler, object sender)
+        {
+            if (creator == null)
+                handler?.Invoke(sender, EventArgs.Empty);
+            else
+                creator.Post(state => handler?.Invoke(sender, EventArgs.Empty), null);
         }
 
         /// <summary>
