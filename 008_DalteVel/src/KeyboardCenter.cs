@@ -148,15 +148,21 @@ namespace DalteVel
                             DataCenter._ServiceClient.Execute(ServiceCommand.WM_SMART_GA_EXIT);
                         }
 
-                        DataCenter._MainWindow.ShowInTaskbar = true;
-                        DataCenter._MainWindow.Hide();
+                        DataCenter._MainWindow.Dispatcher.Invoke(() =>
+                        {
+                            DataCenter._MainWindow.ShowInTaskbar = true;
+                            DataCenter._MainWindow.Hide();
+                        });
                     }
                     else
                     {
                         Triple_InputKey(0xA0, 0x5B, 0x4D);
                         DataCenter.bosskey = false;
-                        DataCenter._MainWindow.Show();
-                        DataCenter._MainWindow.ShowInTaskbar = false;
+                        DataCenter._MainWindow.Dispatcher.Invoke(() =>
+                        {
+                            DataCenter._MainWindow.Show();
+                            DataCenter._MainWindow.ShowInTaskbar = false;
+                        });
                     }
                     // Sent after either branch, so both hiding and restoring end with the same
                     // extra key press.

@@ -63,6 +63,9 @@ namespace DalteVel
                     {
                         script.Cycle.Frequency = number;
                         script.Cycle.millisecond = number;
+                        script.Cycle.Hour = number / 3600000;
+                        script.Cycle.Minute = number / 60000 % 60;
+                        script.Cycle.Second = number / 1000 % 60;
                     }
                 }
                 else if (section == "Script" && line.Length > 0)
@@ -187,7 +190,8 @@ namespace DalteVel
                     DataCenter.MouseEventFlag flag = step.Type == "MouseLeft" ? (up ? DataCenter.MouseEventFlag.LeftUp : DataCenter.MouseEventFlag.LeftDown)
                         : step.Type == "MouseRight" ? (up ? DataCenter.MouseEventFlag.RightUp : DataCenter.MouseEventFlag.RightDown)
                         : (up ? DataCenter.MouseEventFlag.MiddleUp : DataCenter.MouseEventFlag.MiddleDown);
-                    SetCursorPos(step.X, step.Y);
+                    if (step.X != 0 || step.Y != 0) // the editor gives its steps no position
+                        SetCursorPos(step.X, step.Y);
                     mouse_event((int)flag, 0, 0, 0, 0);
                     break;
                 case "MouseWheel":

@@ -44,7 +44,6 @@ namespace DalteVel
         LowLevelKeyboardProc hookProc;
         IntPtr hookHandle;
         DispatcherTimer hookBufferTimer;
-        DateTime lastRecordedStep;
 
         void StartKeyboardHook()
         {
@@ -66,14 +65,16 @@ namespace DalteVel
 
         static bool Held(int virtualKey) => (GetAsyncKeyState(virtualKey) & 0x8000) != 0;
 
-        /// <summary>The hotkey string of a key with the modifiers held; "" for a modifier or without one.</summary>
+        /// <summary>
+        /// The hotkey string of a key with the modifiers held, as the editor and the settings write
+        /// it (a key alone is its label); "" for a modifier.
+        /// </summary>
         static string HotkeyOf(Keys key)
         {
             string label = DataCenter.GetHotKeyString(key.ToString());
             if (label == "Ctrl" || label == "Alt" || label == "Shift")
                 return "";
-            string prefix = (Held(0x11) ? "Ctrl + " : "") + (Held(0x12) ? "Alt + " : "") + (Held(0x10) ? "Shift + " : "");
-            return prefix.Length == 0 ? "" : prefix + label;
+            return (Held(0x11) ? "Ctrl + " : "") + (Held(0x12) ? "Alt + " : "") + (Held(0x10) ? "Shift + " : "") + label;
         }
 
         IntPtr KeyboardHookProc(int nCode, IntPtr wParam, IntPtr lParam)
@@ -97,9 +98,10 @@ namespace DalteVel
             if (DataCenter.Status == DataCenter.StatusFlag.Record)
             {
                 DateTime now = DateTime.Now;
-                DataCenter.List_StriptRecord.AddRange(MacroPlayer.RecordKey(key, down, (now - lastRecordedStep).TotalMilliseconds,
+                // Record_Start sets time_start; each step's delay runs from the step before.
+                DataCenter.List_StriptRecord.AddRange(MacroPlayer.RecordKey(key, down, (now - DataCenter.time_start).TotalMilliseconds,
                     (string)FindResource("ML_Step_KeyboardDown"), (string)FindResource("ML_Step_KeyboardUp")));
-                lastRecordedStep = now;
+                DataCenter.time_start = now;
                 if (hotkey.Length > 0 && hotkey == DataCenter.Recoeder_StopKey)
                     DataCenter.Record_Stop();
                 return;
@@ -114,7 +116,6 @@ namespace DalteVel
             if (DataCenter.Status == DataCenter.StatusFlag.Iddle && hotkey == DataCenter.Recoeder_StartKey && DataCenter._UC_Page_MacroGenie != null)
             {
                 DataCenter.List_StriptRecord.Clear();
-                lastRecordedStep = DateTime.Now;
                 DataCenter.Record_Start();
                 return;
             }
@@ -125,7 +126,8 @@ namespace DalteVel
                 return;
             }
             // The binding runs off the window's thread: it may wait for another program.
-            System.Threading.Tasks.Task.Run(() => keyboardCenter.Analysis_InputKey(hotkey));
+            if (DataCenter.List_MyHotkeysList.Any(binding => binding.Hotkey == hotkey))
+                System.Threading.Tasks.Task.Run(() => keyboardCenter.Analysis_InputKey(hotkey));
         }
 
         /// <summary>

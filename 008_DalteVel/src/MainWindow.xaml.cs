@@ -56,7 +56,11 @@ namespace DalteVel
             ReLoad_Page_List();
             ShowPage(DataCenter._UC_Page_Hotkeys);
             StartKeyboardHook();
-            Closed += (sender, e) => StopKeyboardHook();
+            Closed += (sender, e) =>
+            {
+                StopKeyboardHook();
+                Application.Current.Shutdown(); // the settings window, never shown, stays open
+            };
         }
 
         static bool ProductInstalled(string product) =>
@@ -129,7 +133,8 @@ namespace DalteVel
         /// </summary>
         public void ReLoad_Page_List()
         {
-            DataCenter._UC_Page_Hotkeys_List = new UC_Page_Hotkeys_List();
+            UC_Page_Hotkeys_List old = DataCenter._UC_Page_Hotkeys_List;
+            DataCenter._UC_Page_Hotkeys_List = new UC_Page_Hotkeys_List { bShowAll = old?.bShowAll ?? false, bShowAll_Macro = old?.bShowAll_Macro ?? false };
             Canvas_List.Children.Clear();
             Canvas_List.Children.Add(DataCenter._UC_Page_Hotkeys_List);
         }

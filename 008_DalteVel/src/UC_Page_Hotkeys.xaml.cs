@@ -23,16 +23,18 @@ namespace DalteVel
             {
                 var item = new UC_Page_Hotkeys_Item(this) { Tag = i, Height = 60 };
                 for (int d = 0; d < item.ComboBox_DelayTime.Items.Count; d++)
-                    ((ComboBoxItem)item.ComboBox_DelayTime.Items[d]).Content = (d + 1) + "00ms";
+                    ((ComboBoxItem)item.ComboBox_DelayTime.Items[d]).Content = d == 0 ? "0ms" : d + "00ms";
                 string section = "HK" + (i + 1);
                 item.TextBox_Hotkeys_Key.Text = DataCenter._IniProcessor.getKeyValue(section, "Hotkey", "", HotkeysFile);
                 item.TextBox_Hotkeys_Value.Text = DataCenter._IniProcessor.getKeyValue(section, "Defkey", "", HotkeysFile);
                 int.TryParse(DataCenter._IniProcessor.getKeyValue(section, "DelayTime", "0", HotkeysFile), out DataCenter.ComboBoxSelect[i]);
                 int.TryParse(DataCenter._IniProcessor.getKeyValue(section, "Count", "0", HotkeysFile), out DataCenter.byteCount[i]);
-                item.ComboBox_DelayTime.SelectedIndex = DataCenter.ComboBoxSelect[i];
                 DataCenter._UC_Page_Hotkeys_Item[i] = item;
                 StackPanel_Items.Children.Add(item);
             }
+            // Selecting fires the slots' change handler, which reads all eight.
+            for (int i = 0; i < 8; i++)
+                DataCenter._UC_Page_Hotkeys_Item[i].ComboBox_DelayTime.SelectedIndex = DataCenter.ComboBoxSelect[i];
             DataCenter.ComboBoxSelect[8] = 0;
             Button_Hotkeys_Apply.IsEnabled = false;
         }

@@ -1040,6 +1040,7 @@ public partial class UC_Page_MacroEditor : System.Windows.Controls.UserControl {
                         _filePath = _filePath + _stript.FileName + _count + ".Q";
                     else 
                         _filePath = _filePath + _stript.FileName + ".Q";
+                    _stript.FileName = Path.GetFileNameWithoutExtension(_filePath);
                     using (StreamWriter sw = new StreamWriter(_filePath, false, Encoding.Default)) {
                         sw.WriteLine("[General]");
                         // Written before the new script is added, so with 3 scripts the file gets

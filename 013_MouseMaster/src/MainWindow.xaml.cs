@@ -55,8 +55,7 @@ namespace MouseMaster
             if ((Keyboard.Modifiers & ModifierKeys.Control) != 0) text.Append("Ctrl + ");
             if ((Keyboard.Modifiers & ModifierKeys.Alt) != 0) text.Append("Alt + ");
             if ((Keyboard.Modifiers & ModifierKeys.Shift) != 0) text.Append("Shift + ");
-            string name = key.ToString();
-            text.Append(name.Length == 2 && name[0] == 'D' && char.IsDigit(name[1]) ? name.Substring(1) : name);
+            text.Append(DalteVel.DataCenter.GetHotKeyString(((System.Windows.Forms.Keys)KeyInterop.VirtualKeyFromKey(key)).ToString()));
             ((TextBox)sender).Text = text.ToString();
         }
 

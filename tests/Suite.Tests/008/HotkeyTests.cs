@@ -47,6 +47,11 @@ namespace Suite.Tests.Hotkey
             Assert.True(MacroPlayer.PlayAgain(interval, 9, TimeSpan.FromMilliseconds(999), false));
             Assert.False(MacroPlayer.PlayAgain(interval, 1, TimeSpan.FromMilliseconds(1000), false));
             Assert.False(MacroPlayer.PlayAgain(new DataCenter.StriptCycle { Type = DataCenter.CycleType.termination }, 50, TimeSpan.FromHours(1), true));
+
+            // The editor shows an interval script's hours, minutes and seconds, and saves them back.
+            File.WriteAllText(file, "[Cycle]\r\nType=interval\r\nValue=3723000\r\n");
+            DataCenter.StriptCycle read = MacroPlayer.ReadScript(file).Cycle;
+            Assert.Equal((1, 2, 3, 3723000), (read.Hour, read.Minute, read.Second, read.millisecond));
         }
     }
 }
