@@ -59,7 +59,7 @@ namespace DalteVel
             Closed += (sender, e) =>
             {
                 StopKeyboardHook();
-                Application.Current.Shutdown(); // the settings window, never shown, stays open
+                Application.Current.Shutdown(); // the settings window is only hidden, so no last-window shutdown comes
             };
         }
 
