@@ -69,11 +69,14 @@ namespace PortIOLibrary
 			{
 				return -1;
 			}
-			// If bit 1 never appears, the read is skipped and 0 is returned. That result cannot be
-			// told apart from a real 0 byte; only -1 marks an error.
+			// If bit 1 never appears, the read is skipped and -1 is returned to mark an error.
 			if (checkSMBHostStatus(1))
 			{
 				IOUtility.Read(SMBbaseAddress + 5, out readData);
+			}
+			else
+			{
+				return -1;
 			}
 			return readData;
 		}
@@ -123,11 +126,16 @@ namespace PortIOLibrary
 				data1 = -1;
 				return;
 			}
-			// If bit 1 never appears, both outputs stay 0, the same as real zero data.
+			// If bit 1 never appears, both outputs are set to -1 to mark an error.
 			if (checkSMBHostStatus(1))
 			{
 				IOUtility.Read(SMBbaseAddress + 5, out data0);
 				IOUtility.Read(SMBbaseAddress + 6, out data1);
+			}
+			else
+			{
+				data0 = -1;
+				data1 = -1;
 			}
 		}
 
