@@ -69,7 +69,8 @@ namespace XtuService
           ServiceBase.Run(new XtuService1());
         }
 
-        return 0;
+        // A failed install or uninstall has set the exit code.
+        return Environment.ExitCode;
       }
       catch (Exception ex)
       {

@@ -59,8 +59,9 @@ namespace XtuService
       }
       catch (Exception ex)
       {
-        // The rethrown error ends here and is not passed to the caller.
+        // The rethrown error ends here; it is not passed to the caller but sets a failing exit code.
         Console.Error.WriteLine(ex.Message);
+        Environment.ExitCode = 1;
       }
     }
   }
