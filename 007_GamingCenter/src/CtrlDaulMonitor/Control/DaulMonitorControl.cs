@@ -543,6 +543,7 @@ namespace GamingCenter.CtrlDaulMonitor.Control
                 {
                     // Restores the profile stashed when the mode was turned off.
                     modeFeatures.CurrentGProfile = modeFeatures.TempProfile;
+                    OffByUser = false;
                 }
 
                 SwitchMode(modeFeatures.CurrentGProfile);
