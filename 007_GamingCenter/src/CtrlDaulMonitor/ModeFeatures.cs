@@ -723,9 +723,9 @@ namespace GamingCenter.CtrlDaulMonitor
                 {
                     string[] dataList = value.Split(',');
 
-                    // Fields are read in the order they were written. On a FormatException, fields
-                    // set before the bad one keep their file values and the rest keep the
-                    // defaults.
+                    // Fields are read in the order they were written. On a FormatException or a
+                    // missing field, fields set before it keep their file values and the rest keep
+                    // the defaults.
                     try
                     {
                         Info.Scene = dataList[0];
@@ -738,6 +738,9 @@ namespace GamingCenter.CtrlDaulMonitor
                         Info.OCMode = dataList[7];
                     }
                     catch (FormatException)
+                    {
+                    }
+                    catch (IndexOutOfRangeException)
                     {
                     }
                 }
@@ -963,6 +966,11 @@ namespace GamingCenter.CtrlDaulMonitor
             }
             catch
             {
+                XmlNode badSettingInfo = Root.SelectSingleNode("SettingInfo");
+                if (badSettingInfo != null)
+                {
+                    Root.RemoveChild(badSettingInfo);
+                }
                 CreateSettingInfo(xml, (XmlElement)Root);
                 ReadSettingInfo(xml, Root);
             }
