@@ -242,6 +242,7 @@ namespace GamingCenter.CtrlLEDBar.Control
  
         private void SwitchMode(LEDBarMsg.Mode mode)
         {
+            CurrentMode = mode;
             LEDBarSetting.SetMode((int)mode);
             MsgSender.Send(LedBarCommand,(int)LEDBarMsg.Convert(mode));
             RemoveLedModeCheckedEvent();
