@@ -62,10 +62,9 @@ namespace GamingCenter.CtrlLEDBar.Control
                             Text = "Stack";
                             break;
                         
-                        // Modes without a case, such as OFF, return the Text from the previous
-                        // call, initially null.
+                        // Modes without a case, such as OFF, return the mode's enum name.
                         default:
-
+                            Text = modevalue.ToString();
                             break;
                     }
                     return Text;
