@@ -75,6 +75,14 @@ namespace GamingCenter.CtrlLEDBar.Control
                 LEDSetAll.IsChecked = true;
                 LEDSetAll.Checked += LEDSetAll_Checked;
             }
+            else if (LEDSetAll.IsChecked == true)
+            {
+                LEDSetAll.Unchecked -= LEDSetAll_Unchecked;
+                LEDSetAll.IsChecked = false;
+                LEDSetAll.Unchecked += LEDSetAll_Unchecked;
+                foreach (RadioButton radio in StaticPanel.Children.OfType<RadioButton>())
+                    radio.IsEnabled = true;
+            }
         }
 
         private void Color_changed(object sender, RoutedPropertyChangedEventArgs<double> e)
