@@ -687,7 +687,7 @@ namespace GamingCenter.CtrlLEDBar.Control
 
             var _result = dlg.ShowDialog();
 
-            if (_result.HasValue)
+            if (_result == true)
             {
                 // Save document
                 string _filename = dlg.FileName;
@@ -711,7 +711,7 @@ namespace GamingCenter.CtrlLEDBar.Control
             _openFileDialog.DefaultExt = ".xml";
             _openFileDialog.Filter = "XML Files (*.xml)|*.xml";
 
-            if (_openFileDialog.ShowDialog().HasValue)
+            if (_openFileDialog.ShowDialog() == true)
             {
                 string _filename = _openFileDialog.FileName;
                 if (_filename == "")
@@ -762,6 +762,7 @@ namespace GamingCenter.CtrlLEDBar.Control
                         if (ProfileItemList[ProfileItemList.Count - 1].ModuleNumber < 16)
                         {
                             Currnt_Time = CalculateTimeline(ProfileItemList[ProfileItemList.Count - 1].CurrentRunTime);
+                            BtnAddmode.IsEnabled = true;
                             AddEmptyItem();                            
                         }
                         else
@@ -879,7 +880,7 @@ namespace GamingCenter.CtrlLEDBar.Control
         {
             TextBox tb = (TextBox)sender;
 
-            if (!_numMatch.IsMatch(tb.Text))
+            if (!_numMatch.IsMatch(tb.Text) || !int.TryParse(tb.Text, out _))
             {
                 ResetText(tb);
             }
