@@ -33,6 +33,9 @@ namespace GamingCenter.CtrlSystemMonitor
         private List<NetworkInterface> ListNicEthernet = new List<NetworkInterface>();
         private List<NetworkInterface> ListNicWireless = new List<NetworkInterface>();
 
+        private string m_LastWirelessUnit = null;
+        private string m_LastEthernetUnit = null;
+
         public NetworkTrafficInfo()
         {
             // Rebuilds the adapter and counter lists whenever an address changes, so adapters
@@ -185,8 +188,8 @@ namespace GamingCenter.CtrlSystemMonitor
         }
 
         /// <summary>
-        /// Reads the counters on its own. GetUnitInfo takes a separate reading of the same
-        /// counters.
+        /// Reads the counters once and keeps the unit of that reading for the next GetUnitInfo
+        /// call of the same type.
         /// </summary>
         public string GetTrafficInfo(TrafficInfoType type)
         {
@@ -194,10 +197,10 @@ namespace GamingCenter.CtrlSystemMonitor
             switch (type)
             {
                 case TrafficInfoType.Wireless:
-                    info = GetWirelessTrafficInfo();
+                    GetWirelessTrafficInfo(out info, out m_LastWirelessUnit);
                     break;
                 case TrafficInfoType.Ethernet:
-                    info = GetEthernetTrafficInfo();
+                    GetEthernetTrafficInfo(out info, out m_LastEthernetUnit);
                     break;
             }            
 
@@ -210,10 +213,12 @@ namespace GamingCenter.CtrlSystemMonitor
             switch (type)
             {
                 case TrafficInfoType.Wireless:
-                    unit = GetWirelessUnitInfo();
+                    unit = m_LastWirelessUnit ?? GetWirelessUnitInfo();
+                    m_LastWirelessUnit = null;
                     break;
                 case TrafficInfoType.Ethernet:
-                    unit = GetEthernetUnitInfo();
+                    unit = m_LastEthernetUnit ?? GetEthernetUnitInfo();
+                    m_LastEthernetUnit = null;
                     break;
             }
 
