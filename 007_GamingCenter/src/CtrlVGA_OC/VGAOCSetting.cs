@@ -12,7 +12,7 @@ namespace GamingCenter.CtrlVGA_OC
         /// </summary>
         private static string programFiles = Environment.ExpandEnvironmentVariables("%ProgramW6432%");
         private static string programFilesX86 = Environment.ExpandEnvironmentVariables("%ProgramFiles(x86)%");
-        public static string XSplitPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\SplitmediaLabs\XSplit Gamecaster\XSplit.Gamecaster.exe";
+        public static string XSplitPath = programFiles + @"\SplitmediaLabs\XSplit Gamecaster\XSplit.Gamecaster.exe";
         public static string XSplit64Path = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + @"\SplitmediaLabs\XSplit Gamecaster\XSplit.Gamecaster.exe";
         public static string DragonEyePath = programFiles + @"\PELRAVEL\DragonEye\DragonEye.exe";
         public static string LANManagerPath = @"C:\PELRAVEL\PELRAVEL Gaming Lan Manager\PELRAVEL_Gaming_Lan_Manager.exe";
