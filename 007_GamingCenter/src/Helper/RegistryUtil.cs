@@ -104,6 +104,10 @@ namespace GamingCenter.Helper
                         setOK = false;
                     }
                 }
+                else
+                {
+                    setOK = false;
+                }
             }
 
             return setOK;
