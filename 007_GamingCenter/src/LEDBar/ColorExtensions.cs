@@ -31,7 +31,8 @@ namespace LEDBar
 
             // Hue is in degrees (0-360) while saturation and brightness are in 0..1, so hue
             // differences dominate the sum.
-            var dH = h1 - h2;
+            var dH = System.Math.Abs(h1 - h2);
+            if (dH > 180) dH = 360 - dH;
             var dS = s1 - s2;
             var dB = b1 - b2;
 
