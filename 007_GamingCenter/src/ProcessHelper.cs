@@ -11,6 +11,11 @@ namespace GamingCenter
     public static extern bool Wow64DisableWow64FsRedirection(ref IntPtr ptr);
     [DllImport("kernel32.dll", SetLastError = true)]
     public static extern bool Wow64RevertWow64FsRedirection(IntPtr ptr);
+    [DllImport("kernel32.dll", SetLastError = true)]
+    private static extern bool DuplicateHandle(IntPtr hSourceProcessHandle, IntPtr hSourceHandle, IntPtr hTargetProcessHandle, out IntPtr lpTargetHandle, uint dwDesiredAccess, bool bInheritHandle, uint dwOptions);
+    [DllImport("kernel32.dll")]
+    private static extern IntPtr GetCurrentProcess();
+    private const uint DUPLICATE_SAME_ACCESS = 0x00000002;
 
     public static void RestartElevated()
     {
@@ -132,7 +137,10 @@ namespace GamingCenter
           p.StartInfo.RedirectStandardInput = false;
           p.StartInfo.Arguments = argStr;
           p.Start();
-          return p.Handle;
+          IntPtr dup;
+          if (!DuplicateHandle(GetCurrentProcess(), p.Handle, GetCurrentProcess(), out dup, 0, false, DUPLICATE_SAME_ACCESS))
+            return IntPtr.Zero;
+          return dup;
         }
       }
       catch (System.Exception)
