@@ -372,9 +372,9 @@ namespace ScenaMax
             int buffIndex = 0;
             for (int pixel = 0; pixel < width * height; pixel++)
 			{
-                buffer[buffIndex++] = m_bufferedTable[buffer[buffIndex]];
-				buffer[buffIndex++] = m_bufferedTable[buffer[buffIndex]];
-				buffer[buffIndex++] = m_bufferedTable[buffer[buffIndex]];
+                buffer[buffIndex] = m_bufferedTable[buffer[buffIndex++]];
+				buffer[buffIndex] = m_bufferedTable[buffer[buffIndex++]];
+				buffer[buffIndex] = m_bufferedTable[buffer[buffIndex++]];
                 ++buffIndex;
 			}
         }
