@@ -51,8 +51,8 @@ namespace GamingCenter.ScenaMax.Control
         }
 
         /// <summary>
-        /// Once Init has run the radio handlers are attached. Checking a different radio here
-        /// therefore also runs OnPreviewScene, which applies and saves.
+        /// The stored scene for the new layout is checked with the handlers detached and then
+        /// passed to OnPreviewScene, which applies and saves.
         /// </summary>
         public void updateUI_Monitor(bool Enable)
         {
@@ -65,7 +65,10 @@ namespace GamingCenter.ScenaMax.Control
 
             ScenaMngr.CurrentScene = MonitorMngr.LoadScenaMaxMode();
             if (ScenaMngr.ScenaMaxEnable == 1)
-                UpdateUI_SelectScene(ScenaMngr.CurrentScene);
+            {
+                UpdateUI_Scene(ScenaMngr.CurrentScene);
+                OnPreviewScene(ScenaMngr.CurrentScene);
+            }
         }
 
 
@@ -141,6 +144,7 @@ namespace GamingCenter.ScenaMax.Control
             // setting.
             MonitorMngr.SetStatus((MonitorManager.ScenaMaxStatus)(Convert.ToInt32(LEDBarSetting.GetMonitorEnable())));
 
+            RemoveRBtnCheckEvent();
             ScenaMngr.CurrentScene = MonitorMngr.LoadScenaMaxMode();
             ChangeLayout(MonitorMngr.GetStatus());
             UpdateUI_SelectScene(ScenaMngr.CurrentScene);
@@ -651,6 +655,11 @@ namespace GamingCenter.ScenaMax.Control
             else if (RbtnEyeCare.IsChecked == true)
             {
                 return ScenaMaxManager.SceneSelection.EYECARE;
+            }
+            else if (RbtnStandard.IsChecked == true &&
+                MonitorMngr.GetStatus() != MonitorManager.ScenaMaxStatus.Monitor)
+            {
+                return ScenaMaxManager.SceneSelection.STANDARD;
             }
             else if (RbtnRTS.IsChecked == true)
             {
