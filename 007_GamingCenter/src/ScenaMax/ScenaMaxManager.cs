@@ -1,6 +1,7 @@
 using ScenaMax;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
@@ -347,22 +348,22 @@ namespace GamingCenter.ScenaMax
                         switch (name)
                         {
                             case "useriso":
-                                savedCustomSliderValue[j][0] = double.Parse(strValue[j * 4]);
-                                savedCustomSliderValue[j][1] = double.Parse(strValue[j * 4 + 1]);
-                                savedCustomSliderValue[j][2] = double.Parse(strValue[j * 4 + 2]);
-                                savedCustomSliderValue[j][3] = double.Parse(strValue[j * 4 + 3]);
+                                savedCustomSliderValue[j][0] = double.Parse(strValue[j * 4], CultureInfo.InvariantCulture);
+                                savedCustomSliderValue[j][1] = double.Parse(strValue[j * 4 + 1], CultureInfo.InvariantCulture);
+                                savedCustomSliderValue[j][2] = double.Parse(strValue[j * 4 + 2], CultureInfo.InvariantCulture);
+                                savedCustomSliderValue[j][3] = double.Parse(strValue[j * 4 + 3], CultureInfo.InvariantCulture);
                                 break;
                             case "useriso1":
-                                savedCustomSliderValue1[j][0] = double.Parse(strValue[j * 4]);
-                                savedCustomSliderValue1[j][1] = double.Parse(strValue[j * 4 + 1]);
-                                savedCustomSliderValue1[j][2] = double.Parse(strValue[j * 4 + 2]);
-                                savedCustomSliderValue1[j][3] = double.Parse(strValue[j * 4 + 3]);
+                                savedCustomSliderValue1[j][0] = double.Parse(strValue[j * 4], CultureInfo.InvariantCulture);
+                                savedCustomSliderValue1[j][1] = double.Parse(strValue[j * 4 + 1], CultureInfo.InvariantCulture);
+                                savedCustomSliderValue1[j][2] = double.Parse(strValue[j * 4 + 2], CultureInfo.InvariantCulture);
+                                savedCustomSliderValue1[j][3] = double.Parse(strValue[j * 4 + 3], CultureInfo.InvariantCulture);
                                 break;
                             case "useriso2":
-                                savedCustomSliderValue2[j][0] = double.Parse(strValue[j * 4]);
-                                savedCustomSliderValue2[j][1] = double.Parse(strValue[j * 4 + 1]);
-                                savedCustomSliderValue2[j][2] = double.Parse(strValue[j * 4 + 2]);
-                                savedCustomSliderValue2[j][3] = double.Parse(strValue[j * 4 + 3]);
+                                savedCustomSliderValue2[j][0] = double.Parse(strValue[j * 4], CultureInfo.InvariantCulture);
+                                savedCustomSliderValue2[j][1] = double.Parse(strValue[j * 4 + 1], CultureInfo.InvariantCulture);
+                                savedCustomSliderValue2[j][2] = double.Parse(strValue[j * 4 + 2], CultureInfo.InvariantCulture);
+                                savedCustomSliderValue2[j][3] = double.Parse(strValue[j * 4 + 3], CultureInfo.InvariantCulture);
                                 break;
                         }
                     }
@@ -440,22 +441,22 @@ namespace GamingCenter.ScenaMax
                 switch (name)
                 {
                     case "useriso":
-                        s += savedCustomSliderValue[j][0].ToString() + ",";
-                        s += savedCustomSliderValue[j][1].ToString() + ",";
-                        s += savedCustomSliderValue[j][2].ToString() + ",";
-                        s += savedCustomSliderValue[j][3].ToString() + ",";
+                        s += savedCustomSliderValue[j][0].ToString(CultureInfo.InvariantCulture) + ",";
+                        s += savedCustomSliderValue[j][1].ToString(CultureInfo.InvariantCulture) + ",";
+                        s += savedCustomSliderValue[j][2].ToString(CultureInfo.InvariantCulture) + ",";
+                        s += savedCustomSliderValue[j][3].ToString(CultureInfo.InvariantCulture) + ",";
                         break;
                     case "useriso1":
-                        s += savedCustomSliderValue1[j][0].ToString() + ",";
-                        s += savedCustomSliderValue1[j][1].ToString() + ",";
-                        s += savedCustomSliderValue1[j][2].ToString() + ",";
-                        s += savedCustomSliderValue1[j][3].ToString() + ",";
+                        s += savedCustomSliderValue1[j][0].ToString(CultureInfo.InvariantCulture) + ",";
+                        s += savedCustomSliderValue1[j][1].ToString(CultureInfo.InvariantCulture) + ",";
+                        s += savedCustomSliderValue1[j][2].ToString(CultureInfo.InvariantCulture) + ",";
+                        s += savedCustomSliderValue1[j][3].ToString(CultureInfo.InvariantCulture) + ",";
                         break;
                     case "useriso2":
-                        s += savedCustomSliderValue2[j][0].ToString() + ",";
-                        s += savedCustomSliderValue2[j][1].ToString() + ",";
-                        s += savedCustomSliderValue2[j][2].ToString() + ",";
-                        s += savedCustomSliderValue2[j][3].ToString() + ",";
+                        s += savedCustomSliderValue2[j][0].ToString(CultureInfo.InvariantCulture) + ",";
+                        s += savedCustomSliderValue2[j][1].ToString(CultureInfo.InvariantCulture) + ",";
+                        s += savedCustomSliderValue2[j][2].ToString(CultureInfo.InvariantCulture) + ",";
+                        s += savedCustomSliderValue2[j][3].ToString(CultureInfo.InvariantCulture) + ",";
                         break;
                 }
             }
