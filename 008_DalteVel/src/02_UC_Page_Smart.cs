@@ -477,6 +477,8 @@ namespace DalteVel
 
             //Hook for key
             m_KbdHookProc = new HookProc ( KeyboardHookProc );
+            if ( m_HookHandle != 0 )
+                UnhookWindowsHookEx ( m_HookHandle );
             m_HookHandle = SetWindowsHookEx ( WH_KEYBOARD , m_KbdHookProc, IntPtr.Zero , GetCurrentThreadId ( ) ) ;
         }
 
