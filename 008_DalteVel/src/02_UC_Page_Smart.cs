@@ -431,8 +431,6 @@ namespace DalteVel
             KeyStateInfo keyRCtrlState = KeyboardInfo.GetKeyState(System.Windows.Forms.Keys.RControlKey);
             KeyStateInfo keyRAltState = KeyboardInfo.GetKeyState(System.Windows.Forms.Keys.RMenu);
             KeyStateInfo keyRShiftState = KeyboardInfo.GetKeyState(System.Windows.Forms.Keys.RShiftKey);
-            KeyStateInfo keyPionUpState = KeyboardInfo.GetKeyState(System.Windows.Forms.Keys.Prior);
-            KeyStateInfo keyPionDownState = KeyboardInfo.GetKeyState(System.Windows.Forms.Keys.Next);
 
             if (keyLCtrlState.IsPressed) { DataCenter.pressLCtrl = true; }
             else { DataCenter.pressLCtrl = false; }
@@ -450,9 +448,12 @@ namespace DalteVel
             else { DataCenter.pressRShift = false; }
 
             // Alt+PageUp and Alt+PageDown are passed on as special keys here, because the textbox
-            // preview handler swallows PageUp/PageDown.
-            if ((keyPionUpState.IsPressed && keyLAltState.IsPressed) || (keyPionUpState.IsPressed && keyRAltState.IsPressed)) DataCenter._MainWindow.SetSpecialKey("PageUp");
-            if ((keyPionDownState.IsPressed && keyLAltState.IsPressed) || (keyPionDownState.IsPressed && keyRAltState.IsPressed)) DataCenter._MainWindow.SetSpecialKey("PageDown");
+            // preview handler swallows PageUp/PageDown. They are taken from the message's key code,
+            // once, at their first key-down.
+            bool bFirstKeyDown = nCode == 0 && (lParam.ToInt64() & 0xC0000000) == 0;
+            bool bAltPressed = keyLAltState.IsPressed || keyRAltState.IsPressed;
+            if (bFirstKeyDown && bAltPressed && wParam.ToInt32() == (int)System.Windows.Forms.Keys.Prior) DataCenter._MainWindow.SetSpecialKey("PageUp");
+            if (bFirstKeyDown && bAltPressed && wParam.ToInt32() == (int)System.Windows.Forms.Keys.Next) DataCenter._MainWindow.SetSpecialKey("PageDown");
             // The snapshot request is consumed once. The flag is cleared before forwarding
             // PRINTSCREEN so it fires a single time.
             if (DataCenter.snapshot == true)

@@ -167,9 +167,6 @@ namespace DalteVel
             KeyStateInfo keyRAltState = KeyboardInfo.GetKeyState(System.Windows.Forms.Keys.RMenu);
             KeyStateInfo keyRShiftState = KeyboardInfo.GetKeyState(System.Windows.Forms.Keys.RShiftKey);
 
-            KeyStateInfo keyPageUpState = KeyboardInfo.GetKeyState(System.Windows.Forms.Keys.Prior);
-            KeyStateInfo keyPageDownState = KeyboardInfo.GetKeyState(System.Windows.Forms.Keys.Next);
-
             if (keyLCtrlState.IsPressed)
                 DataCenter.pressLCtrl = true;
             else
@@ -201,11 +198,15 @@ namespace DalteVel
                 DataCenter.pressRShift = false;
 
             // Alt with PageUp or Alt with PageDown is turned into a special key here, since these
-            // combinations are not seen by the text box key handlers in the usual way.
-            if (keyPageUpState.IsPressed && keyLAltState.IsPressed || keyPageUpState.IsPressed && keyRAltState.IsPressed)
+            // combinations are not seen by the text box key handlers in the usual way. The key
+            // state does not yet hold the key of this message, so PageUp and PageDown are taken
+            // from its key code, once, at their first key-down.
+            bool bFirstKeyDown = nCode == 0 && (lParam.ToInt64() & 0xC0000000) == 0;
+            bool bAltPressed = keyLAltState.IsPressed || keyRAltState.IsPressed;
+            if (bFirstKeyDown && bAltPressed && wParam.ToInt32() == (int)System.Windows.Forms.Keys.Prior)
                 DataCenter._MainWindow.SetSpecialKey("PageUp");
 
-            if (keyPageDownState.IsPressed && keyLAltState.IsPressed || keyPageDownState.IsPressed && keyRAltState.IsPressed)
+            if (bFirstKeyDown && bAltPressed && wParam.ToInt32() == (int)System.Windows.Forms.Keys.Next)
                 DataCenter._MainWindow.SetSpecialKey("PageDown");
 
             // The snapshot flag is a one-shot request: it is cleared before SetSpecialKey so that
@@ -236,8 +237,10 @@ namespace DalteVel
             // The hook is scoped to the UI thread (GetCurrentThreadId), so it sees only keys sent
             // to this process. The delegate is kept in m_KbdHookProc because native code holds the
             // pointer and a collected delegate would crash the callback. m_HookHandle is static,
-            // so each new row overwrites the handle of the previous one and CallNextHookEx always
-            // uses the handle of the most recently built row.
+            // so each new row removes the hook of the previous one and replaces its handle, and
+            // only the hook of the most recently built row stays active.
+            if (m_HookHandle != 0)
+                UnhookWindowsHookEx(m_HookHandle);
             m_HookHandle = SetWindowsHookEx(WH_KEYBOARD, m_KbdHookProc, IntPtr.Zero, GetCurrentThreadId());
 
         }
@@ -438,8 +441,7 @@ namespace DalteVel
         private void TextBox_Hotkeys_Key_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             DataCenter.Focus_Item = "Textbox_Hotkey";
-            // Focus_Index records which row is being edited. The Value handler uses it to index
-            // byteCount, so it must be set by the click before any typing.
+            // Focus_Index records which row is being edited. It is set here by the click.
             DataCenter.Focus_Index = Tag.ToString();
         }
 
@@ -466,7 +468,7 @@ namespace DalteVel
                     {
                         // Adding one more key must keep the row's count below maxBytes. At the
                         // limit, the pending buffer is dropped and a warning is shown instead.
-                        int myByte = DataCenter.byteCount[Convert.ToInt32(DataCenter.Focus_Index)] + 1;
+                        int myByte = DataCenter.byteCount[Convert.ToInt32(Tag)] + 1;
                         if (myByte < DataCenter.maxBytes)
                         {
                             // The hook buffer accepts only one combination that includes "+", or

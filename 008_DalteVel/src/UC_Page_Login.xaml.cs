@@ -55,8 +55,6 @@ namespace DalteVel
             KeyStateInfo keyState_RControlKey;
             KeyStateInfo keyState_RMenu;
             KeyStateInfo keyState_RShiftKey;
-            KeyStateInfo keyState_Prior;
-            KeyStateInfo keyState_Next;
             
             keyState_LControlKey = KeyboardInfo.GetKeyState(System.Windows.Forms.Keys.LControlKey);
             keyState_LMenu = KeyboardInfo.GetKeyState(System.Windows.Forms.Keys.LMenu);
@@ -64,9 +62,6 @@ namespace DalteVel
             keyState_RControlKey = KeyboardInfo.GetKeyState(System.Windows.Forms.Keys.RControlKey);
             keyState_RMenu = KeyboardInfo.GetKeyState(System.Windows.Forms.Keys.RMenu);
             keyState_RShiftKey = KeyboardInfo.GetKeyState(System.Windows.Forms.Keys.RShiftKey);
-
-            keyState_Prior = KeyboardInfo.GetKeyState(System.Windows.Forms.Keys.Prior);
-            keyState_Next = KeyboardInfo.GetKeyState(System.Windows.Forms.Keys.Next);
 
             // These flags are overwritten on every message, so they show the modifier state at the
             // latest key event, not a latched value.
@@ -77,10 +72,13 @@ namespace DalteVel
             if (keyState_LShiftKey.IsPressed) DataCenter.pressLShift = true; else DataCenter.pressLShift = false;
             if (keyState_RShiftKey.IsPressed) DataCenter.pressRShift = true; else DataCenter.pressRShift = false;
 
-            // Left or right Alt counts as the Alt modifier here; PageUp alone does nothing.
-            if (keyState_Prior.IsPressed && keyState_LMenu.IsPressed || keyState_Prior.IsPressed && keyState_RMenu.IsPressed) 
+            // Left or right Alt counts as the Alt modifier here; PageUp alone does nothing. PageUp
+            // and PageDown are taken from the message's key code, once, at their first key-down.
+            bool bFirstKeyDown = nCode == 0 && (lParam.ToInt64() & 0xC0000000) == 0;
+            bool bAltPressed = keyState_LMenu.IsPressed || keyState_RMenu.IsPressed;
+            if (bFirstKeyDown && bAltPressed && wParam.ToInt32() == (int)System.Windows.Forms.Keys.Prior) 
                 DataCenter._MainWindow.SetSpecialKey("PageUp");
-            if (keyState_Next.IsPressed && keyState_LMenu.IsPressed || keyState_Next.IsPressed && keyState_RMenu.IsPressed) 
+            if (bFirstKeyDown && bAltPressed && wParam.ToInt32() == (int)System.Windows.Forms.Keys.Next) 
                 DataCenter._MainWindow.SetSpecialKey("PageDown");
 
             // The snapshot flag is set elsewhere. It is cleared before SetSpecialKey so the next

@@ -48,8 +48,6 @@ namespace DalteVel
             var rControl = KeyboardInfo.GetKeyState(WFKeys.RControlKey);
             var rAlt = KeyboardInfo.GetKeyState(WFKeys.RMenu);
             var rShift = KeyboardInfo.GetKeyState(WFKeys.RShiftKey);
-            var pageUp = KeyboardInfo.GetKeyState(WFKeys.Prior);
-            var pageDown = KeyboardInfo.GetKeyState(WFKeys.Next);
 
             if (lControl.IsPressed) DataCenter.pressLCtrl = true; else DataCenter.pressLCtrl = false;
             if (rControl.IsPressed) DataCenter.pressRCtrl = true; else DataCenter.pressRCtrl = false;
@@ -58,8 +56,12 @@ namespace DalteVel
             if (lShift.IsPressed) DataCenter.pressLShift = true; else DataCenter.pressLShift = false;
             if (rShift.IsPressed) DataCenter.pressRShift = true; else DataCenter.pressRShift = false;
 
-            if ((pageUp.IsPressed && lAlt.IsPressed) || (pageUp.IsPressed && rAlt.IsPressed)) DataCenter._MainWindow.SetSpecialKey("PageUp");
-            if ((pageDown.IsPressed && lAlt.IsPressed) || (pageDown.IsPressed && rAlt.IsPressed)) DataCenter._MainWindow.SetSpecialKey("PageDown");
+            // PageUp and PageDown are taken from the message's key code, once, at their first
+            // key-down.
+            bool firstKeyDown = nCode == 0 && (lParam.ToInt64() & 0xC0000000) == 0;
+            bool altPressed = lAlt.IsPressed || rAlt.IsPressed;
+            if (firstKeyDown && altPressed && wParam.ToInt32() == (int)WFKeys.Prior) DataCenter._MainWindow.SetSpecialKey("PageUp");
+            if (firstKeyDown && altPressed && wParam.ToInt32() == (int)WFKeys.Next) DataCenter._MainWindow.SetSpecialKey("PageDown");
 
             if (DataCenter.snapshot)
             {
