@@ -85,6 +85,7 @@ public partial class UC_Page_MacroEditor : System.Windows.Controls.UserControl {
             if (!isChange) {
                 System.Windows.MessageBox.Show((string)FindResource("ML_AlreadySet"), DataCenter._MainWindow.Title, MessageBoxButton.OK);
                 e.Handled = true;
+                return;
             }
 
             // Back, Delete, Space and Apps are swallowed, so they neither edit the text nor become
@@ -139,6 +140,7 @@ public partial class UC_Page_MacroEditor : System.Windows.Controls.UserControl {
             if (!isChange) {
                 System.Windows.MessageBox.Show((string)FindResource("ML_AlreadySet"), DataCenter._MainWindow.Title, System.Windows.MessageBoxButton.OK);
                 e.Handled = true;
+                return;
             }
 
             if ( _key.ToString().Equals("Back") || _key.ToString().Equals("Delete") || 
@@ -366,9 +368,6 @@ public partial class UC_Page_MacroEditor : System.Windows.Controls.UserControl {
                         DataCenter.List_StriptRecord.Add(_keyDown);
                         ListView_ScriptRecord.Items.Add(_keyDown.Value);
                         ListView_ScriptRecord.SelectedItem = ListView_ScriptRecord.Items[0];
-
-                        ListView_ScriptRecord.Items.Add("");
-                        ListView_ScriptRecord.SelectedItem = ListView_ScriptRecord.Items[ListView_ScriptRecord.Items.Count - 1];
                     } else {
                         DataCenter.List_StriptRecord.Insert(ListView_ScriptRecord.SelectedIndex, _keyDown);
                         ListView_ScriptRecord.Items.Insert(ListView_ScriptRecord.SelectedIndex, _keyDown.Value);
@@ -394,8 +393,6 @@ public partial class UC_Page_MacroEditor : System.Windows.Controls.UserControl {
                         DataCenter.List_StriptRecord.Add(_keyUp);
                         ListView_ScriptRecord.Items.Add(_keyUp.Value);
                         ListView_ScriptRecord.SelectedItem = ListView_ScriptRecord.Items[0];
-                        ListView_ScriptRecord.Items.Add("");
-                        ListView_ScriptRecord.SelectedItem = ListView_ScriptRecord.Items[ListView_ScriptRecord.Items.Count - 1];
                     } else {
                         DataCenter.List_StriptRecord.Insert(ListView_ScriptRecord.SelectedIndex, _keyUp);
                         ListView_ScriptRecord.Items.Insert(ListView_ScriptRecord.SelectedIndex, _keyUp.Value);
