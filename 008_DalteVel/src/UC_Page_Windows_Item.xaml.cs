@@ -21,6 +21,7 @@ namespace DalteVel
         /// delegate would leave that callback dangling.
         /// </summary>
         private HookProc m_KbdHookProc;
+        private static HookProc s_KbdHookProc;
 
         [DllImport("user32.dll", CallingConvention = CallingConvention.StdCall)]
         public static extern int SetWindowsHookEx(int idHook, HookProc lpfn, IntPtr hInstance, int threadId);
@@ -79,9 +80,13 @@ namespace DalteVel
             InitializeComponent();
             this._UC_Page_Windows = _UC_Page_Windows;
             m_KbdHookProc = new HookProc(KeyboardHookProc);
-            // Every item constructs its own hook. The static handle keeps only the most recently
-            // installed one.
-            m_HookHandle = SetWindowsHookEx(WH_KEYBOARD, m_KbdHookProc, IntPtr.Zero, GetCurrentThreadId());
+            // Only the first item installs the hook. The static handle and delegate keep that one
+            // hook for all items.
+            if (m_HookHandle == 0)
+            {
+                s_KbdHookProc = m_KbdHookProc;
+                m_HookHandle = SetWindowsHookEx(WH_KEYBOARD, s_KbdHookProc, IntPtr.Zero, GetCurrentThreadId());
+            }
         }
 
         private void TextBox_PreviewExecuted(object sender, ExecutedRoutedEventArgs e)
