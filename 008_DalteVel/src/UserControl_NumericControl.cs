@@ -197,6 +197,8 @@ namespace DalteVel
                         else
                         { e.Handled = false; }
                     }
+                    else if( e.Key == Key.Back || e.Key == Key.Delete || e.Key == Key.Tab || e.Key == Key.Left || e.Key == Key.Right )
+                    { e.Handled = false; }
                     else
                     { e.Handled = true; }
 
