@@ -61,12 +61,12 @@ namespace DalteVel
         private void CheckBox_Valid_Click(object sender, RoutedEventArgs e)
         {
             string _file = DataCenter.ScriptDirectory;            
-            // The row comes from FocusIndex, not from this item's Tag, so it depends on GotFocus
+            // The row comes from this item's Tag, so it does not depend on GotFocus
             // having run first. For FileName "A" the file is ScriptDirectory + "A.Q".
-            _file += DataCenter.List_Stript[Convert.ToInt32(DataCenter.FocusIndex)].FileName + ".Q";
+            _file += DataCenter.List_Stript[Convert.ToInt32(this.Tag.ToString())].FileName + ".Q";
             INIFile ini = new INIFile(_file);
             // Enable is stored as "1" when the row's IsSelected is true and "0" otherwise.
-            ini.Write("General", "Enable", (DataCenter.List_Stript[Convert.ToInt32(DataCenter.FocusIndex)].IsSelected) ? "1" : "0");
+            ini.Write("General", "Enable", (DataCenter.List_Stript[Convert.ToInt32(this.Tag.ToString())].IsSelected) ? "1" : "0");
         }
 
         private void Button_MouseDoubleClick_1(object sender, MouseButtonEventArgs e)
