@@ -195,8 +195,8 @@ namespace BravaRex.HardwareServices
         {
             try
             {
-                // If the lookup fails, 0 is returned and the WMI query runs again on the next
-                // call.
+                // If the lookup fails, an exception is thrown and the WMI query runs again on the
+                // next call.
                 if (hpetBaseAddress == 0)       // if hpetBaseAddress not cached then query driver
                 {
                     using (ManagementClass mc = new ManagementClass(@"\\.\ROOT\cimv2:Win32_PNPAllocatedResource"))
@@ -227,6 +227,11 @@ namespace BravaRex.HardwareServices
                                 }
                             }
                         }
+                    }
+
+                    if (hpetBaseAddress == 0)
+                    {
+                        throw new InvalidOperationException("HPET base address not found.");
                     }
                 }
             }
