@@ -74,14 +74,14 @@ namespace BravaRex.HardwareServices {
 							long result = 0;
 
 							try {
-								// Driver exceptions are logged only; result stays 0, which the
-								// next check reads as success, giving a version built from an
-								// output of 0.
+								// Driver exceptions are logged and the result is marked as a
+								// failure, so the version stays empty.
 								result = this.biosDriver.DeviceIoControl(ioctl, out outputResult);
 							}
 							catch (Exception exception) {
 								Log.LogError(
 									exception + "Exception occurred querying driver for version");
+								result = -1;
 							}
 
 							if (result == 0)
