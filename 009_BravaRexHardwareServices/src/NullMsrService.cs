@@ -48,9 +48,8 @@ namespace BravaRex.HardwareServices {
 		/// <param name="cpuInfoType"></param>
 		/// <returns></returns>
 		public List<uint> ReadCpuInfo(uint cpuInfoType) {
-			// A single zero entry rather than four values, so callers indexing past element 0 will
-			// fail.
-			return new List<uint> {0};
+			// Four zero entries, so callers can index every register value.
+			return new List<uint> {0, 0, 0, 0};
 		}
 
 		/// <summary>
@@ -60,8 +59,8 @@ namespace BravaRex.HardwareServices {
 		/// <param name="cpuSubfunctionInfoType"></param>
 		/// <returns></returns>
 		public List<uint> ReadCpuInfoRetrieve(uint cpuFunctionInfoType, uint cpuSubfunctionInfoType) {
-			// Same single-entry list as ReadCpuInfo.
-			return new List<uint> {0};
+			// Same four-entry list as ReadCpuInfo.
+			return new List<uint> {0, 0, 0, 0};
 		}
 
 		/// <summary>
