@@ -1,5 +1,6 @@
 namespace BravaRex.HardwareServices {
 	using System;
+	using System.Threading;
 	using BravaRex.Common;
 	using BravaRex.Common.Privileges;
 
@@ -274,7 +275,7 @@ namespace BravaRex.HardwareServices {
 				// Command 0x11 with param1 1 or 3 is treated as a GT write. The graphics driver is
 				// notified only after the submission returns, and a notification failure makes the
 				// whole write throw.
-				if (command == 0x11) {
+				if (command == 0x11 && mailboxResult.CompletionCode == 0) {
 					if (param1 == 0x01 || param1 == 0x03)
 					// GT write
 					{
@@ -435,6 +436,7 @@ namespace BravaRex.HardwareServices {
 				for (int i = 0;
 					readyBusyBit == ReadBusyBit.Busy && i < ReadyBusyMaxPollCount;
 					i++) {
+					Thread.Sleep(ReadyBusyPollThreadSleepDuration);
 					msrResult = msrService.ReadRawMsr(OcMailBoxAddress);
 					msrResult = (msrResult >> 63) & 0x01;
 					readyBusyBit = msrResult == 0x01 ? ReadBusyBit.Busy : ReadBusyBit.Ready;
