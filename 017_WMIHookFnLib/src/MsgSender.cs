@@ -83,9 +83,9 @@ namespace LEDBarLibrary
             IntPtr winHwnd = FindWindow(null, windowName);
             if (winHwnd.Equals(IntPtr.Zero) == false)
             {
-                // Posts WM_NCDESTROY straight to the window; true only means it was found, not
+                // Posts WM_CLOSE to ask the window to close; true only means it was found, not
                 // that it closed.
-                PostMessage(winHwnd, WM_NCDESTROY, 0, 0);
+                PostMessage(winHwnd, WM_CLOSE, 0, 0);
                 return true;
             }
             return false;
