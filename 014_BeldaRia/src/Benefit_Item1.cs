@@ -42,7 +42,7 @@ namespace BeldaRia
         {
             RegistryKey regKey = Registry.LocalMachine;
             subkey = "HARDWARE\\DESCRIPTION\\SYSTEM\\BIOS";
-            regKey = regKey.OpenSubKey(subkey, true);
+            regKey = regKey.OpenSubKey(subkey, false);
             if (regKey != null && regKey.GetValue("SystemProductName") != null)
             {
                 String systemProductName = regKey.GetValue("SystemProductName").ToString().ToLower();
