@@ -114,11 +114,12 @@ namespace BeldaRia
 
             System.Windows.Forms.Application.ThreadException += new System.Threading.ThreadExceptionEventHandler(Application_ThreadException);
             AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
-            // Close is called from inside the constructor, but construction keeps running below.
-            // The steps that follow still execute in a second instance.
+            // Close is called from inside the constructor, and construction stops there.
+            // The steps that follow do not execute in a second instance.
             if (IsAlreadyRunning)
             {
                 this.Close();
+                return;
             }
 
             OperatingSystem os = Environment.OSVersion;
@@ -324,7 +325,7 @@ namespace BeldaRia
         /// <summary>
         /// Returns true only when unRegisterUI exists and equals "True" exactly. If the value is
         /// missing or different, the result is false. OpenSubKey returns null when the key is
-        /// absent, and the GetValue call below then throws.
+        /// absent, and the result is then false as well.
         /// </summary>
         private bool readHiddenReg()
         {
@@ -340,7 +341,7 @@ namespace BeldaRia
             }
             RegistryKey mykey1 = Microsoft.Win32.Registry.LocalMachine;
             mykey1 = mykey1.OpenSubKey(subkey, true);
-            if (mykey1.GetValue("unRegisterUI") != null)
+            if (mykey1 != null && mykey1.GetValue("unRegisterUI") != null)
             {
                 if ("True" == mykey1.GetValue("unRegisterUI").ToString())
                 {
