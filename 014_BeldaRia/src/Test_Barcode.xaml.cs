@@ -39,7 +39,14 @@ namespace BeldaRia
             if (textBox_Source.Text != null)
             {
                 // Text that is not valid Base64 makes FromBase64String throw a FormatException.
-                textBox_Result.Text = Encoding.Default.GetString(Convert.FromBase64String(textBox_Source.Text));
+                try
+                {
+                    textBox_Result.Text = Encoding.Default.GetString(Convert.FromBase64String(textBox_Source.Text));
+                }
+                catch (FormatException ex)
+                {
+                    MessageBox.Show(ex.Message);
+                }
             }
         }
 
