@@ -504,7 +504,7 @@ namespace OCFanKnobLibrary
                     int gamingCoreRatio = 0;
 
                     if (gamingSetting.ActiveCoresRatioList.Count > 0)
-                        gamingCoreRatio = (int)Math.Min(gamingSetting.ActiveCoresRatioList.Min(), gamingCoreRatio);
+                        gamingCoreRatio = (int)gamingSetting.ActiveCoresRatioList.Min();
 
                     if (gamingSetting.ActiveCoresRatioList.Count > 0)
                         Log.WriteLine("CpuModeManager.ctor: active cores ratio min:" + gamingSetting.ActiveCoresRatioList.Min().ToString());
@@ -897,7 +897,7 @@ namespace OCFanKnobLibrary
             activated = false;
 
             // Returns false with activated false when the model has no button or no IO controller.
-            if(cpuConfig.HardwareButton == null || cpuConfig.IOController == null)
+            if(cpuConfig == null || cpuConfig.HardwareButton == null || cpuConfig.IOController == null)
                 return false;
 
             return cpuConfig.IOController.GetGpioHardwareButtonState(
