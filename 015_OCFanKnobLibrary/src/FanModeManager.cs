@@ -215,6 +215,7 @@ namespace OCFanKnobLibrary
             // starts from the model's own curve.
             if (curve.PointList.Count == 0)
             {
+                this.fanCurveList.Remove(curve);
                 curve = new FanCurve(FanKnobMode.Custom, nameType, defaultFanCurve.PointList, defaultFanCurve.TemperatureTolerance, defaultFanCurve.CriticalPoint);
                 FanDataProcedure.SetFanCurveToRegistry(curve);
             }
