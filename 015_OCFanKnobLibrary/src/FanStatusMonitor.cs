@@ -82,6 +82,7 @@ namespace OCFanKnobLibrary
                         Log.WriteLine("FanStatusMonitor.GetFanStatus: " + nameType.ToString() + " fan is at index " + indexer.ToString());
                         break;
                     }
+                    isOk = false;
                 }
             }
             else
