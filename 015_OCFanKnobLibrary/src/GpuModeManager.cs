@@ -290,19 +290,19 @@ namespace OCFanKnobLibrary
 
                         if (currentMode != GpuKnobMode.Silent)
                         {
-                            list = config.SettingList.Find(set => (set.KnobMode == currentMode)).FanFullPointList;
+                            list = GetFanFullPointList(config, currentMode);
                         }
                         else
                         {
                             // Silent falls back to the Gaming curve when its own is empty.
-                            List<FanCurvePoint> list1 = config.SettingList.Find(set => (set.KnobMode == GpuKnobMode.Silent)).FanFullPointList;
+                            List<FanCurvePoint> list1 = GetFanFullPointList(config, GpuKnobMode.Silent);
                             if (list1.Count > 0)
                             {
                                 list = list1;
                             }
                             else
                             {
-                                List<FanCurvePoint> list2 = config.SettingList.Find(set => (set.KnobMode == GpuKnobMode.Gaming)).FanFullPointList;
+                                List<FanCurvePoint> list2 = GetFanFullPointList(config, GpuKnobMode.Gaming);
                                 if (list2.Count > 0)
                                 {
                                     list = list2;
@@ -337,6 +337,12 @@ namespace OCFanKnobLibrary
 
             // Stamped after a full pass, so the 500 ms window starts from the last applied update.
             _updateTimeStamp = DateTime.Now;
+        }
+
+        private static List<FanCurvePoint> GetFanFullPointList(GpuConfiguration config, GpuKnobMode mode)
+        {
+            GpuSetting setting = config.SettingList.Find(set => (set.KnobMode == mode));
+            return setting != null ? setting.FanFullPointList : new List<FanCurvePoint>();
         }
 
         #endregion
