@@ -50,15 +50,18 @@ namespace OCFanKnobLibrary
                     if (createdNew)
                     {
                         var pid = Kernel32Lib.GetCurrentThreadId();
-                        if (!mutexDictionary.ContainsKey(pid))
+                        lock (mutexDictionary)
                         {
-                            mutexDictionary.Add(pid, mutex);
-                        }
-                        else
-                        {
-                            // Replaces an earlier entry for the same thread, dropping the
-                            // reference to the older mutex.
-                            mutexDictionary[pid] = mutex;
+                            if (!mutexDictionary.ContainsKey(pid))
+                            {
+                                mutexDictionary.Add(pid, mutex);
+                            }
+                            else
+                            {
+                                // Replaces an earlier entry for the same thread, dropping the
+                                // reference to the older mutex.
+                                mutexDictionary[pid] = mutex;
+                            }
                         }
                         break;
                     }
@@ -85,18 +88,21 @@ namespace OCFanKnobLibrary
             if (isForceRelease)
             {
                 // 释放全部互斥体
-                foreach (var pid_mutex in mutexDictionary.ToList())
+                lock (mutexDictionary)
                 {
-                    try
+                    foreach (var pid_mutex in mutexDictionary.ToList())
                     {
-                        pid_mutex.Value.ReleaseMutex();
-                        pid_mutex.Value.Dispose();
-                    }
-                    catch (Exception)
-                    {
-                    }
+                        try
+                        {
+                            pid_mutex.Value.ReleaseMutex();
+                            pid_mutex.Value.Dispose();
+                        }
+                        catch (Exception)
+                        {
+                        }
 
-                    mutexDictionary.Remove(pid_mutex.Key);
+                        mutexDictionary.Remove(pid_mutex.Key);
+                    }
                 }
                 return;
             }
@@ -104,7 +110,12 @@ namespace OCFanKnobLibrary
             // ReleaseMutex must run on the thread that acquired it, so the entry is looked up by
             // the current thread id.
             var pid = Kernel32Lib.GetCurrentThreadId();
-            if (mutexDictionary.TryGetValue(pid, out var mutex) && mutex != null)
+            Mutex mutex;
+            lock (mutexDictionary)
+            {
+                mutexDictionary.TryGetValue(pid, out mutex);
+            }
+            if (mutex != null)
             {
                 try
                 {
@@ -117,7 +128,10 @@ namespace OCFanKnobLibrary
                 }
                 // Removed even when release throws, so a later call will not retry the same
                 // handle.
-                mutexDictionary.Remove(pid);
+                lock (mutexDictionary)
+                {
+                    mutexDictionary.Remove(pid);
+                }
             }
         }
 
