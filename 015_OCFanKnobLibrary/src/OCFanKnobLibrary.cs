@@ -30,14 +30,14 @@ namespace OCFanKnobLibrary
         private static Version _currentModelConfigVersion = new Version(0, 0, 0, 0);
 
         /// <summary>
-        /// Tries the current culture first, then falls back to splitting on '.', so "12.5" still
-        /// parses as 12 + 5/10^1 = 12.5 where the culture's decimal separator is a comma. Only the
-        /// first two pieces are used, so "1.2.3" becomes 1.2. Both pieces must parse or the result
-        /// is false.
+        /// Tries the invariant culture first, then the current culture, then falls back to
+        /// splitting on '.', so "12.5" still parses as 12 + 5/10^1 = 12.5 where the culture's
+        /// decimal separator is a comma. Only the first two pieces are used, so "1.2.3" becomes
+        /// 1.2. Both pieces must parse or the result is false.
         /// </summary>
         private static bool doubleTryParseInvariant(string s, out double result)
         {
-            bool success = double.TryParse(s, out result);
+            bool success = double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out result) || double.TryParse(s, out result);
             if (success == false && s.Contains("."))
             {
                 string[] split = s.Split('.');
