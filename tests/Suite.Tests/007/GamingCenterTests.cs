@@ -25,6 +25,21 @@ namespace Suite.Tests.GamingCenter007
         }
 
         [Fact]
+        public void TheHdrCurveMapsEachColourChannelOfAPixelInPlace()
+        {
+            Type hdr = App.GetType("ScenaMax.AdjustHdr");
+            Func<string, MethodInfo> method = name => hdr.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static);
+            hdr.GetMethods(BindingFlags.NonPublic | BindingFlags.Static).Single(m => m.Name == "InitHdr" && m.GetParameters().Length == 0).Invoke(null, null);
+            byte[] buffer = Enumerable.Range(0, 32 * 8).SelectMany(pixel => new byte[] { 10, 200, 60, 255 }).ToArray();
+            var args = new object[] { buffer, 32, 8 };
+            method("HdrToBuffer").Invoke(null, args);
+            var table = new object[] { new byte[256] };
+            method("GetBufferedTable").Invoke(null, table);
+            byte[] curve = (byte[])table[0];
+            Assert.Equal(new byte[] { curve[10], curve[200], curve[60], 255 }, ((byte[])args[0]).Take(4));
+        }
+
+        [Fact]
         public void NetshAnswersAreReadAndArgumentsQuoted()
         {
             string setup = "The hosted network mode has been set to allow.\r\n" +

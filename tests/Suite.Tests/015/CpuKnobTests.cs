@@ -55,7 +55,7 @@ namespace Suite.Tests.FanKnob
             var cpu = new CpuModeManager();
             Assert.Equal(XtuServiceStatus.Running, cpu.XtuStatus);
             Assert.True(cpu.IsSupported && cpu.IsCoreRatioAdjustable);
-            Assert.Equal(("Stand-in Processor @ 3.60GHz", 4, 80), (cpu.FullName, cpu.PhysicalCoreCount, cpu.MaxCoreRatio));
+            Assert.Equal(("Stand-in Processor @ 3.60GHz", 4, 80, 45), (cpu.FullName, cpu.PhysicalCoreCount, cpu.MaxCoreRatio, cpu.MinCoreRatio)); // the Gaming setting's lowest ratio
             Assert.Equal(80m, Control("Core 2")); // raised to the highest ratio at start
             Assert.Equal(3.6m, cpu.CpuMonitor.GetStatusValue("Core 0 Frequency"));
 
