@@ -274,9 +274,8 @@ namespace DalteVel
 	public partial class UC_Page_Smart_Item : UserControl, System.Windows.Markup.IComponentConnector
 	{
         /// <summary>
-        /// Static, so all items share it. Every item constructor overwrites it, and it then holds
-        /// the handle of the last hook installed. CallNextHookEx in every item's hook passes this
-        /// value.
+        /// Static, so all items share it. Every item constructor removes the hook it holds and
+        /// installs its own, so it holds the one hook of the last item built.
         /// </summary>
         public static int m_HookHandle = 0;
 
