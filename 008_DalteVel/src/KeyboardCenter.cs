@@ -16,9 +16,14 @@ namespace DalteVel
     {
         private const int KEYEVENTF_EXTENDEDKEY = 1;
         private const int KEYEVENTF_KEYUP = 2;
+        // Polls, 100 ms apart, for a helper program to appear after its loader starts: one minute.
+        private const int HelperStartPolls = 600;
 
         [DllImport("user32.dll")]
         private static extern void keybd_event(Byte bVk, Byte bScan, int dwFlags, int dwExtraInfo);
+
+        [DllImport("user32.dll")]
+        private static extern short VkKeyScan(char ch);
 
         /// <summary>
         /// Presses and releases one key. The down event carries the extended-key flag and the up
@@ -54,6 +59,19 @@ namespace DalteVel
             keybd_event(Type2, 0, KEYEVENTF_EXTENDEDKEY | KEYEVENTF_KEYUP, 0);
             keybd_event(Type, 0, KEYEVENTF_EXTENDEDKEY | KEYEVENTF_KEYUP, 0);
         }
+        /// <summary>
+        /// Types a character whose code is not its key's virtual-key code: the key that gives it
+        /// on the current keyboard layout, under Shift when the layout asks for it. Uppercase
+        /// letters and digits keep their code, so letter case follows the keyboard state.
+        /// </summary>
+        private void Char_InputKey(char c)
+        {
+            short key = (c >= 'A' && c <= 'Z') || (c >= '0' && c <= '9') ? (short)c : VkKeyScan(c);
+            if ((key & 0x100) != 0)
+                Double_InputKey(0xA0, (Byte)key);
+            else
+                Single_InputKey((Byte)key);
+        }
 
         /// <summary>
         /// Runs the first entry whose Hotkey equals sInput exactly and reports whether an action
@@ -63,40 +81,46 @@ namespace DalteVel
         public bool Analysis_InputKey(string sInput)
         {
             Console.WriteLine ("sInput: " + sInput);
-            // Set for the whole dispatch and cleared just before returning, so every action below
-            // runs with it true.
+            // Set for the whole dispatch and cleared when it ends, also when an action throws, so
+            // every action below runs with it true.
             DataCenter.stop_hook = true;
             bool result = false;
-            foreach (DataCenter.MyHotkeysList x in DataCenter.List_MyHotkeysList)
+            try
             {
-                if (x.Hotkey == sInput)
+                foreach (DataCenter.MyHotkeysList x in DataCenter.List_MyHotkeysList)
                 {
-                    switch (x.Type)
+                    if (x.Hotkey == sInput)
                     {
-                        case "Windows":
-                            Send_Windows_Keys(x);
-                            result = true;
-                            break;
-                        case "Open":
-                            Send_Open_Keys(x);
-                            result = true;
-                            break;
-                        case "Login":
-                            Send_Login_Keys(x);
-                            result = true;
-                            break;
-                        case "Smart":
-                            Send_Smart_Keys(x);
-                            result = true;
-                            break;
-                        default:
-                            result = false;
-                            break;
+                        switch (x.Type)
+                        {
+                            case "Windows":
+                                Send_Windows_Keys(x);
+                                result = true;
+                                break;
+                            case "Open":
+                                Send_Open_Keys(x);
+                                result = true;
+                                break;
+                            case "Login":
+                                Send_Login_Keys(x);
+                                result = true;
+                                break;
+                            case "Smart":
+                                Send_Smart_Keys(x);
+                                result = true;
+                                break;
+                            default:
+                                result = false;
+                                break;
+                        }
+                        break;
                     }
-                    break;
                 }
             }
-            DataCenter.stop_hook = false;
+            finally
+            {
+                DataCenter.stop_hook = false;
+            }
             return result;
         }
         /// <summary>
@@ -253,15 +277,15 @@ namespace DalteVel
         }
         /// <summary>
         /// Types Item.ID, then TabCount Tab presses, then Item.Password, as virtual-key codes.
-        /// Codes above 90 are lowered by 32, so 'a' (97) is sent as 65, the same key as 'A'. No
-        /// Shift is pressed, so letter case follows the current keyboard state.
+        /// Lowercase letters are lowered by 32, so 'a' (97) is sent as 65, the same key as 'A'. No
+        /// Shift is pressed for letters, so letter case follows the current keyboard state.
         /// </summary>
         private void Send_Login_Keys(DataCenter.MyHotkeysList Item)
         {
             char[] chardata = Item.ID.ToCharArray();
             for (int i = 0; i < Item.ID.Length; i++)
             {
-                if ((short)chardata[i] > 90)
+                if (chardata[i] >= 'a' && chardata[i] <= 'z')
                 {
                     Single_InputKey((Byte)(chardata[i] - 32));
                 }
@@ -277,9 +301,9 @@ namespace DalteVel
                 else
                 {
                     // Digits and uppercase letters have ASCII values equal to their virtual-key
-                    // codes, so they pass through unchanged. Other characters at or below 90 are
-                    // sent by their raw value.
-                    Single_InputKey((Byte)chardata[i]);
+                    // codes, so they pass through unchanged. Other characters are sent as the key
+                    // that types them.
+                    Char_InputKey(chardata[i]);
                 }
 
             }
@@ -289,18 +313,18 @@ namespace DalteVel
                 Single_InputKey(0x09);
             }
 
-            // Only the lowercase shift applies to the password. '@' and '.' get no special mapping
-            // here, unlike in the ID.
+            // Only the lowercase shift applies to the password; every other character, '@' and '.'
+            // too, is sent as the key that types it.
             chardata = Item.Password.ToCharArray();
             for (int i = 0; i < Item.Password.Length; i++)
             {
-                if ((short)chardata[i] > 90)
+                if (chardata[i] >= 'a' && chardata[i] <= 'z')
                 {
                     Single_InputKey((Byte)(chardata[i] - 32));
                 }
                 else
                 {
-                    Single_InputKey((Byte)chardata[i]);
+                    Char_InputKey(chardata[i]);
                 }
             }
         }
@@ -349,9 +373,9 @@ namespace DalteVel
         }
         /// <summary>
         /// Reads the install folder from HKLM, under Wow6432Node on 64-bit Windows. Returns true at
-        /// once when exactly one CommandCenter process exists. Otherwise it starts the loader if
-        /// the path exists, then polls with no delay until exactly one such process appears. It
-        /// never returns false.
+        /// once when a CommandCenter process exists. Otherwise it starts the loader if the path
+        /// exists, then polls every 100 ms until such a process appears. It returns false when the
+        /// loader is missing or no process appears within HelperStartPolls polls.
         /// </summary>
         private bool Check_CommandCenter_Running()
         {
@@ -367,25 +391,28 @@ namespace DalteVel
             // With no registry value the path is just the file name with a leading backslash.
             CC_Path += @"\CC_LoadingPage.exe";
             Process[] PELRAVEL_Proc = Process.GetProcessesByName("CommandCenter");
-            if (PELRAVEL_Proc.Length == 1)
+            if (PELRAVEL_Proc.Length > 0)
                 return true;
             else if (System.IO.Directory.Exists(CC_Path) || File.Exists(CC_Path))
             {
                 Process UrlProc = Process.Start(CC_Path);
             }
-            while (true)
+            else
+                return false;
+            for (int poll = 0; poll < HelperStartPolls; poll++)
             {
                 PELRAVEL_Proc = Process.GetProcessesByName("CommandCenter");
-                if (PELRAVEL_Proc.Length == 1)
+                if (PELRAVEL_Proc.Length > 0)
                 {
                     // The 5-second wait after the process appears runs before returning, so the
                     // caller's command is not sent the moment the process shows up.
                     Thread.Sleep(5000);
                     PELRAVEL_Proc = null;
-                    break;
+                    return true;
                 }
+                Thread.Sleep(100);
             }
-            return true;
+            return false;
         }
 
         /// <summary>
@@ -406,23 +433,26 @@ namespace DalteVel
             }
             LU_Path += @"\Live Update.exe";
             Process[] PELRAVEL_Proc = Process.GetProcessesByName("Live Update");
-            if (PELRAVEL_Proc.Length == 1)
+            if (PELRAVEL_Proc.Length > 0)
                 return true;
             else if (System.IO.Directory.Exists(LU_Path) || File.Exists(LU_Path))
             {
                 Process UrlProc = Process.Start(LU_Path);
             }
-            while (true)
+            else
+                return false;
+            for (int poll = 0; poll < HelperStartPolls; poll++)
             {
                 PELRAVEL_Proc = Process.GetProcessesByName("Live Update");
-                if (PELRAVEL_Proc.Length == 1)
+                if (PELRAVEL_Proc.Length > 0)
                 {
                     Thread.Sleep(5000);
                     PELRAVEL_Proc = null;
-                    break;
+                    return true;
                 }
+                Thread.Sleep(100);
             }
-            return true;
+            return false;
         }
 
         /// <summary>
@@ -442,23 +472,26 @@ namespace DalteVel
             }
             FB_Path += @"\StartFastBoot.exe";
             Process[] PELRAVEL_Proc = Process.GetProcessesByName("FastBoot");
-            if (PELRAVEL_Proc.Length == 1)
+            if (PELRAVEL_Proc.Length > 0)
                 return true;
             else if (System.IO.Directory.Exists(FB_Path) || File.Exists(FB_Path))
             {
                 Process UrlProc = Process.Start(FB_Path);
             }
-            while (true)
+            else
+                return false;
+            for (int poll = 0; poll < HelperStartPolls; poll++)
             {
                 PELRAVEL_Proc = Process.GetProcessesByName("FastBoot");
-                if (PELRAVEL_Proc.Length == 1)
+                if (PELRAVEL_Proc.Length > 0)
                 {
                     Thread.Sleep(5000);
                     PELRAVEL_Proc = null;
-                    break;
+                    return true;
                 }
+                Thread.Sleep(100);
             }
-            return true;
+            return false;
         }
     }
 }

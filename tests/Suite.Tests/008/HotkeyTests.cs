@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using DalteVel;
 using Xunit;
 using Keys = System.Windows.Forms.Keys;
@@ -28,6 +30,19 @@ namespace Suite.Tests.Hotkey
             Type iniFile = typeof(IniProcessor).Assembly.GetType("DalteVel.INIFile");
             iniFile.GetMethod("Write").Invoke(Activator.CreateInstance(iniFile, script), new object[] { "General", "Enable", "1" });
             Assert.Equal(new[] { "[General]", "Enable=1", "", "[Script]", "Delay 5" }, File.ReadAllLines(script));
+        }
+
+        [Fact]
+        public void ASmartHotkeyGivesUpAtOnceWhenItsHelperProgramIsNotInstalled()
+        {
+            object center = Activator.CreateInstance(typeof(IniProcessor).Assembly.GetType("DalteVel.KeyboardCenter"), true);
+            foreach (string check in new[] { "Check_CommandCenter_Running", "Check_LiveUpdate_Running", "Check_Fastboot_Running" })
+            {
+                MethodInfo method = center.GetType().GetMethod(check, BindingFlags.NonPublic | BindingFlags.Instance);
+                Task<object> running = Task.Run(() => method.Invoke(center, null));
+                Assert.True(running.Wait(10000), check + " still waits");
+                Assert.False((bool)running.Result);
+            }
         }
 
         [Fact]
