@@ -198,6 +198,10 @@ namespace BravaRex.HardwareServices {
 
 			try {
 				mailboxResult = SubmitMailboxCommand(mailboxCommand, true, affinity);
+				// The submission reports a failed cycle only through the completion code.
+				if (mailboxResult.CompletionCode != 0) {
+					throw new DriverAccessException("OC_MAILBOX read did not complete successfully");
+				}
 				Log.LogInformation("Reading MultiCore mailbox command {0}", mailboxResult.Data.ToString("X"));
 			}
 			catch (Exception e) {

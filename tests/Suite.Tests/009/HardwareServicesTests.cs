@@ -47,6 +47,7 @@ namespace Suite.Tests.HardwareServices
 
             Assert.Equal(0u, mailbox.WriteMultiCoreMailbox(0x20, 0x11, 2, 0, 0xF));
             Assert.Equal(0x20u, mailbox.ReadMultiCoreMailbox(0x10, 2, 0, 0xF));
+            Assert.Throws<DriverAccessException>(() => mailbox.ReadMultiCoreMailbox(0x10, 9, 0, 0xF));
 
             Assert.Equal(1u, mailbox.ReadMailboxForCompletionCode(0x30, 0, 0));
             Assert.Equal(2u, mailbox.WriteMailbox(0x10, 0x11, 9, 0));
