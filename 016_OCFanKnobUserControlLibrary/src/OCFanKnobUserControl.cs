@@ -313,8 +313,8 @@ namespace OCFanKnobUserControlLibrary
                 SendCommandToOCFanKnob(OCFanKnobMessage.GpuKnob, OCFanKnobCommand.SetGpuMonitorEnabled, 1);
                 //initialize token and task
                 cts = new CancellationTokenSource();
-                // Each start creates a new token source. statusUpdateTaskRun reads the cts field,
-                // so it always sees the latest one.
+                // Each start creates a new token source. statusUpdateTaskRun keeps the one that was
+                // current when it started, so a later start does not revive a stopped loop.
                 statusUpdateTask = Task.Factory.StartNew(statusUpdateTaskRun, cts.Token);
                 Log.WriteLine("UserControl.setStatusUpdateTaskState: Active=" + newState.ToString() + " IsCancellationRequested=" + cts.IsCancellationRequested.ToString() + " token created");
             }
@@ -342,6 +342,7 @@ namespace OCFanKnobUserControlLibrary
         //status update task
         private void statusUpdateTaskRun()
         {
+            CancellationTokenSource cts = this.cts;
             // Cancellation is checked before each subsystem, so a stop in the middle of a cycle
             // skips the remaining queries.
             while (!cts.Token.IsCancellationRequested)
@@ -396,6 +397,7 @@ namespace OCFanKnobUserControlLibrary
                     {
                         Log.WriteLine("OnVisualParentChanged: hwndSource unhook failed: " + ex.Message + "\n" + ex.StackTrace);
                     }
+                    hwndSourceHook = null;
                 }
                 return;
             }
@@ -423,8 +425,8 @@ namespace OCFanKnobUserControlLibrary
                 SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.Common, OCFanKnobCommand.AddUIWindowHandle, hwndSource.Handle.ToInt32());
                 Log.WriteLine("OnVisualParentChanged: send UI hwndSource.Handle=" + hwndSource.Handle.ToInt32().ToString() + " to controller");
             }
-            // The hook is created only once. It is added to the HwndSource of the window present
-            // at that moment.
+            // The hook is created when none is in place, and added to the HwndSource of the window
+            // present at that moment.
             if (hwndSourceHook == null)
             {
                 hwndSourceHook = new HwndSourceHook(hookedWndProc);
@@ -1349,10 +1351,10 @@ namespace OCFanKnobUserControlLibrary
                 }
                 {
                     // The number of writes comes from the controller's point count for Custom
-                    // mode, not from the number of thumbs.
+                    // mode, up to the number of points the thumbs hold.
                     int count = SendCommandToOCFanKnob(OCFanKnobLibrary.OCFanKnobMessage.FanKnob, OCFanKnobCommand.GetFanCurvePointCount, (int)FanKnobMode.Custom + ((int)_fanNameType << 8));
                     int index = 0;
-                    while (index < count)
+                    while (index < count && index < points.Count)
                     {
                         // X goes in the low byte and Y in the next byte, so (40, 60) is 40 + 60 *
                         // 256 = 15400.
