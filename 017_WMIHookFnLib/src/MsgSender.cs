@@ -30,7 +30,7 @@ namespace LEDBarLibrary
         private const int WM_NCDESTROY = 0x0082;
 
         // LED Msg
-        public const int HDDLEDMsg = 4759;
+        public const int HDDLEDMsg = 4760;
         public const int HDDLEDEnable = 0x0000001;
         public const int HDDLEDDisable = 0x0000002;
 
